@@ -4,10 +4,11 @@ using System.Windows.Forms;
 using RenleNo;
 using RenleNo.Utils.UI;
 using BeldaRel.Core.UI;
+using CryptUSB.Core.UI;
 
 namespace BeldaRel.Installer
 {
-    public partial class DeclineConfirmationForm : RenleNo.RoundedFormBase, IAppTrayControlledForm
+    public partial class DeclineConfirmationForm : RoundedFormBase, RenleNo.IAppTrayControlledForm
     {
         private FormPosition _callerPosition;
 

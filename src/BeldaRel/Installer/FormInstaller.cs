@@ -1,5 +1,6 @@
 using BeldaRel.Core.UI;
 using BeldaRel.Removable;
+using CryptUSB.Core.UI;
 using CryptUSB.Distribution;
 using CryptUSB.Distribution.Properties;
 using System;
@@ -16,6 +17,7 @@ using RenleNo;
 using RenleNo.Removable;
 using RenleNo.Utils;
 using RenleNo.Utils.AppControl;
+using WinUSBManager = BeldaRel.Removable.WinUSBManager;
 
 namespace BeldaRel.Installer
 {
@@ -35,7 +37,7 @@ namespace BeldaRel.Installer
         protected static string _tempPath;
 
         public char PresetDriveLetter = ' ';
-        public InstallerLaunchingAction LaunchingAction = InstallerLaunchingAction.FreshInstall;
+        public InstallerLaunchingAction LaunchingAction = InstallerLaunchingAction.Run;
         public bool _bRunFromSecureDrive = false;
         /// <summary>
         /// Default manager that logs to a file named with the start time down to the second. Init
@@ -337,13 +339,13 @@ namespace BeldaRel.Installer
             // Must be assigned before CallUpdateAsync, because AppUpdateStarted reads it.
             var driveRootPath = _driveRootPath = IOUtils.FromDriveNameToDriveRootPath(driveName);
             // Action mapping: AppUpdate removes all and updates. DriveReset removes just the app
-            // and resets. FreshInstall removes nothing. Keep this in step with the mapping in
+            // and resets. A fresh install (Run) removes nothing. Keep this in step with the mapping in
             // RunNetApp.
             _appUpdateManager.CallUpdateAsync(driveRootPath, true, AppUpdateManager.InstallationType.FullWoDotNet,
-                LaunchingAction == InstallerLaunchingAction.AppUpdate ? AppUpdateManager.RemoveBeforeUpdating.All :
-                LaunchingAction == InstallerLaunchingAction.DriveReset ? AppUpdateManager.RemoveBeforeUpdating.JustCryptUSBAndNoMatterWhat : AppUpdateManager.RemoveBeforeUpdating.No,
-                LaunchingAction == InstallerLaunchingAction.AppUpdate ? AppUpdateManager.SilentNetAppUpdateType.Update :
-                LaunchingAction == InstallerLaunchingAction.DriveReset ? AppUpdateManager.SilentNetAppUpdateType.ResetOnDrive : AppUpdateManager.SilentNetAppUpdateType.None,
+                LaunchingAction == InstallerLaunchingAction.AppUpdate ? AppUpdateManager.RemoveBeforeUpdating.EntireBINFolder :
+                LaunchingAction == InstallerLaunchingAction.DriveReset ? AppUpdateManager.RemoveBeforeUpdating.OnlyNetAppFiles : AppUpdateManager.RemoveBeforeUpdating.No,
+                LaunchingAction == InstallerLaunchingAction.AppUpdate ? AppUpdateManager.SilentNetAppUpdateType.NotifyAppUpdated :
+                LaunchingAction == InstallerLaunchingAction.DriveReset ? AppUpdateManager.SilentNetAppUpdateType.NotifyDriveResetCompleted : AppUpdateManager.SilentNetAppUpdateType.DefaultNotification,
                 this);
         }
 
@@ -352,8 +354,8 @@ namespace BeldaRel.Installer
             var driveRootPath = IOUtils.FromDriveNameToDriveRootPath(driveName);
             var args = new List<string>();
             args.AddRange(CryptUSBFromDriveHelper.GetU2CFromDriveCommandLineArgsForAction(
-                LaunchingAction == InstallerLaunchingAction.AppUpdate ? AppUpdateManager.SilentNetAppUpdateType.Update :
-                LaunchingAction == InstallerLaunchingAction.DriveReset ? AppUpdateManager.SilentNetAppUpdateType.ResetOnDrive : AppUpdateManager.SilentNetAppUpdateType.None));
+                LaunchingAction == InstallerLaunchingAction.AppUpdate ? AppUpdateManager.SilentNetAppUpdateType.NotifyAppUpdated :
+                LaunchingAction == InstallerLaunchingAction.DriveReset ? AppUpdateManager.SilentNetAppUpdateType.NotifyDriveResetCompleted : AppUpdateManager.SilentNetAppUpdateType.DefaultNotification));
 
             if (_bRunFromSecureDrive)
             {

@@ -39,7 +39,7 @@ namespace BeldaRel.Installer
             }
 
             // Only a fresh install asks for the licence.
-            if (launchingAction == InstallerLaunchingAction.FreshInstall)
+            if (launchingAction == InstallerLaunchingAction.Run)
             {
                 var ula = new ULAForm();
                 var res = ula.ShowDialog();

@@ -243,21 +243,7 @@ namespace BeldaRel.Removable
 
         public string GetDeviceSerialFromId(string deviceId)
         {
-            if (string.IsNullOrWhiteSpace(deviceId))
-            {
-                return null;
-            }
-
-            // The serial is everything after the last backslash. An id without one is returned
-            // whole.
-            int endIndex = deviceId.LastIndexOf('\\');
-
-            if (endIndex == -1)
-            {
-                return deviceId;
-            }
-
-            return deviceId.Substring(endIndex + 1);
+            return Device.GetDeviceSerialFromId(deviceId);
         }
 
         public bool GetDeviceParameters(string driveRootPath, out string deviceId, out string diskDeviceId, out string manufacturer, out string model, out string revision, out string serial)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -21,6 +22,7 @@ using RenleNo.Utils.General;
 using RenleNo.Utils.Logging;
 using RenleNo.Utils.Web;
 using RenleNo.Utils.Xml;
+using File = System.IO.File;
 
 namespace CryptUSB.Distribution
 {
@@ -58,7 +60,8 @@ namespace CryptUSB.Distribution
 		{
 			OnlyNetAppFiles,
 			EntireBINFolder,
-			FormatDrive
+			FormatDrive,
+			No
 		}
 
 		public enum ActionAfterDriveUpdated_
@@ -160,9 +163,21 @@ namespace CryptUSB.Distribution
 			}
 		}
 
+		/// <summary>
+		/// The update server's folder: the program's .config may name another one under the
+		/// appSettings key AppInstallationFolderUrl.
+		/// </summary>
+		private static string InstallationFolderUrl
+		{
+			get
+			{
+				return ConfigurationManager.AppSettings["AppInstallationFolderUrl"] ?? AppInstallationFolderUrl;
+			}
+		}
+
 		private string GetCurrentVersionXmlFileUrl()
 		{
-			return "https://www.apps.example/SW_UPDATE/ENCRYPTUSB/EncryptUSB_VersionInfo.xml";
+			return InstallationFolderUrl + AppCurrentVersionXmlFileName;
 		}
 
 		public Version GetThisAppVersion()
@@ -284,7 +299,7 @@ namespace CryptUSB.Distribution
 
 		private static string GetCurrentVersionInstallationFileUrl(string installationFileName)
 		{
-			return "https://www.apps.example/SW_UPDATE/ENCRYPTUSB/" + installationFileName;
+			return InstallationFolderUrl + installationFileName;
 		}
 
 		private void installation_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
@@ -715,6 +730,8 @@ namespace CryptUSB.Distribution
 				}
 				return flag2;
 			}
+			case AppUpdateManager.RemoveBeforeUpdating.No:
+				return true;
 			default:
 				throw new NotImplementedException(string.Format("RemoveFilesBeforeUpdating for {0}", removeBeforeUpdating));
 			}
