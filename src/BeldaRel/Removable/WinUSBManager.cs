@@ -556,7 +556,8 @@ namespace BeldaRel.Removable
                 this._usbManager = usbManager;
                 // Creates an invisible window whose Handle receives WM_DEVICECHANGE. Messages
                 // arrive on the creating thread, which must pump messages for any event to fire.
-                CreateHandle(new CreateParams());
+                // An empty caption, since Mono's window code cannot take the default null one.
+                CreateHandle(new CreateParams { Caption = "" });
             }
 
             /// <summary>

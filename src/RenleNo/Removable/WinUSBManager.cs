@@ -349,7 +349,7 @@ namespace RenleNo.Removable
             public DriverWindow(USBManager usbManager)
             {
                 this._usbManager = usbManager;
-                CreateHandle(new CreateParams());
+                CreateHandle(new CreateParams { Caption = "" });
             }
 
             public void Dispose()

@@ -60,7 +60,7 @@ namespace RenleNo.Utils
                     mutex.Dispose();
                     return true;
                 }
-                return Process.GetProcessesByName(GetProcessName(appName)).Any(p => !IsExited(p));
+                return GetRunningAppProcesses(appName, null).Length > 0;
             }
             catch (Exception ex)
             {
@@ -80,14 +80,23 @@ namespace RenleNo.Utils
 
         private static Process[] GetRunningAppProcesses(string appName, string driveRootPath)
         {
-            return Process.GetProcessesByName(GetProcessName(appName))
-                .Where(p => !IsExited(p) && IsStartedFrom(p, driveRootPath))
+            var processName = appName.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) ? appName.Substring(0, appName.Length - 4) : appName;
+            return Process.GetProcesses()
+                .Where(p => IsNamed(p, processName) && !IsExited(p) && IsStartedFrom(p, driveRootPath))
                 .ToArray();
         }
 
-        private static string GetProcessName(string appName)
+        private static bool IsNamed(Process process, string processName)
         {
-            return appName.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) ? appName.Substring(0, appName.Length - 4) : appName;
+            try
+            {
+                var monoProgramPath = GetMonoProgramPath(process);
+                return string.Equals(monoProgramPath != null ? Path.GetFileNameWithoutExtension(monoProgramPath) : process.ProcessName, processName, StringComparison.OrdinalIgnoreCase);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         private static bool IsExited(Process process)
@@ -110,8 +119,8 @@ namespace RenleNo.Utils
             }
             try
             {
-                var root = Path.GetFullPath(driveRootPath);
-                return GetProcessFilePath(process).StartsWith(root, StringComparison.OrdinalIgnoreCase);
+                var programPath = GetMonoProgramPath(process) ?? process.MainModule.FileName;
+                return programPath.StartsWith(Path.GetFullPath(driveRootPath), StringComparison.OrdinalIgnoreCase);
             }
             catch (Exception)
             {
@@ -120,22 +129,24 @@ namespace RenleNo.Utils
         }
 
         /// <summary>
-        /// The program file of the process. A managed program that Mono runs has mono as its main
-        /// module; its own file is then the first argument of its command line that ends in .exe.
+        /// A managed program that Mono runs has mono as its process name and main module; its own
+        /// file is the first argument of its command line that ends in .exe. Null for any other
+        /// process, and where there is no /proc.
         /// </summary>
-        private static string GetProcessFilePath(Process process)
+        private static string GetMonoProgramPath(Process process)
         {
             var cmdlinePath = "/proc/" + process.Id + "/cmdline";
-            if (File.Exists(cmdlinePath))
+            if (!File.Exists(cmdlinePath))
             {
-                var exe = File.ReadAllText(cmdlinePath).Split('\0').Skip(1)
-                    .FirstOrDefault(a => a.EndsWith(".exe", StringComparison.OrdinalIgnoreCase));
-                if (exe != null)
-                {
-                    return Path.GetFullPath(exe);
-                }
+                return null;
             }
-            return process.MainModule.FileName;
+            var arguments = File.ReadAllText(cmdlinePath).Split('\0');
+            if (!Path.GetFileName(arguments[0]).StartsWith("mono", StringComparison.Ordinal))
+            {
+                return null;
+            }
+            var exe = arguments.Skip(1).FirstOrDefault(a => a.EndsWith(".exe", StringComparison.OrdinalIgnoreCase));
+            return exe == null ? null : Path.GetFullPath(exe);
         }
     }
 }
