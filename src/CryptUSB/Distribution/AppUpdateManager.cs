@@ -595,7 +595,8 @@ namespace CryptUSB.Distribution
 					string directory = array2[i];
 					flag2 = array.Any(delegate (string p)
 					{
-						return directory.StartsWith(this._driveRootPath + p, StringComparison.InvariantCultureIgnoreCase);
+						// Compared with one separator: Mono lists the entries with "/" before their names.
+						return directory.Replace('/', '\\').StartsWith((this._driveRootPath + p).Replace('/', '\\'), StringComparison.InvariantCultureIgnoreCase);
 					});
 					if (flag2)
 					{
@@ -626,7 +627,8 @@ namespace CryptUSB.Distribution
 					string file = array2[j];
 					flag2 = array.Any(delegate (string p)
 					{
-						return file.StartsWith(this._driveRootPath + p, StringComparison.InvariantCultureIgnoreCase);
+						// Compared with one separator: Mono lists the entries with "/" before their names.
+						return file.Replace('/', '\\').StartsWith((this._driveRootPath + p).Replace('/', '\\'), StringComparison.InvariantCultureIgnoreCase);
 					});
 					if (flag2)
 					{

@@ -1,0 +1,175 @@
+using System;
+using System.IO;
+using System.Linq;
+using BeldaRel.Core.Installation;
+using CryptUSB.Distribution;
+using Microsoft.Win32;
+using Xunit;
+
+namespace EncryptUSBInstaller.Tests
+{
+    public class InstallTests : IDisposable
+    {
+        private const string ProgId = "{89D8D7D7-B052-41fd-88B3-05028BE39550}";
+        private readonly TempFolder _localAppData = new TempFolder();
+        private readonly TempFolder _drive = new TempFolder();
+
+        public InstallTests()
+        {
+            // Mono's local application data folder.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", _localAppData.Path);
+        }
+
+        public void Dispose()
+        {
+            new PostInstallerHelper().DeassociateElsatorExtensionWithApp(ProgId);
+            InstallerUnderTest.RemoveShortcut();
+            _drive.Dispose();
+            _localAppData.Dispose();
+        }
+
+        private string OnDrive(string relativePath)
+        {
+            return Path.Combine(_drive.Path, relativePath);
+        }
+
+        private void PutOnDrive(string relativePath, string content)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(OnDrive(relativePath)));
+            File.WriteAllText(OnDrive(relativePath), content);
+        }
+
+        [Fact]
+        public void InstallPutsTheAppOnTheDriveAndRegistersIt()
+        {
+            using (new TestServer())
+            {
+                var installer = new InstallerUnderTest(InstallerLaunchingAction.Run);
+                installer.InstallTo(_drive.Path);
+
+                Assert.Equal("Install complete", installer.Outcome);
+                Assert.Equal("Run EncryptUSB", installer.Button.Text);
+                Assert.True(installer.Button.Enabled);
+                installer.Hide();
+            }
+            Assert.True(File.Exists(OnDrive("EncryptUSB.exe")));
+            Assert.True(File.Exists(OnDrive(".ElsaTor/USB-to-Cloud.exe")));
+            Assert.True(File.Exists(OnDrive(".ElsaTor/EncryptUSB/Windows/app/bin/EncryptUSB.exe")));
+            var localCopy = Path.Combine(_localAppData.Path, ".ElsaTor/EncryptUSB/EncryptUSB.exe");
+            Assert.True(File.Exists(localCopy));
+            Assert.True(new PostInstallerHelper().CheckAppInSystemRegisteredLatest(OnDrive(".ElsaTor/EncryptUSB/Windows/app/bin")));
+            using (var extension = Registry.ClassesRoot.OpenSubKey(".elsator"))
+            using (var command = Registry.ClassesRoot.OpenSubKey(ProgId + @"\shell\open\command"))
+            {
+                Assert.Equal(ProgId, extension.GetValue(""));
+                Assert.EndsWith("EncryptUSB.exe -OpenShell \"%1\"", (string)command.GetValue(""));
+            }
+        }
+
+        [Fact]
+        public void UpdateReplacesTheAppAndKeepsTheUsersFiles()
+        {
+            const string bin = ".ElsaTor/EncryptUSB/Windows/app/bin/";
+            PutOnDrive("EncryptUSB.exe", "old launcher");
+            PutOnDrive(bin + "EncryptUSB.exe", "old app");
+            PutOnDrive(bin + "old.dll", "old");
+            PutOnDrive(bin + "license.dat", "licence");
+            PutOnDrive(bin + "logs/app.log", "log");
+            // The user settings of a legacy install are kept and move to the current layout.
+            PutOnDrive(".ElsaTor/EncryptUSB/EncryptUSB.exe", "legacy app");
+            PutOnDrive(".ElsaTor/EncryptUSB/EncryptUSB_UserSettings.config.xml", "settings");
+
+            using (new TestServer())
+            {
+                var installer = new InstallerUnderTest(InstallerLaunchingAction.AppUpdate);
+                installer.InstallTo(_drive.Path);
+                Assert.Equal("Update complete", installer.Outcome);
+                installer.Hide();
+            }
+
+            Assert.NotEqual("old launcher", File.ReadAllText(OnDrive("EncryptUSB.exe")));
+            Assert.NotEqual("old app", File.ReadAllText(OnDrive(bin + "EncryptUSB.exe")));
+            Assert.False(File.Exists(OnDrive(bin + "old.dll")));
+            Assert.Equal("licence", File.ReadAllText(OnDrive(bin + "license.dat")));
+            Assert.Equal("log", File.ReadAllText(OnDrive(bin + "logs/app.log")));
+            Assert.Equal("settings", File.ReadAllText(OnDrive(bin + "EncryptUSB_UserSettings.config.xml")));
+            Assert.False(File.Exists(OnDrive(".ElsaTor/EncryptUSB/EncryptUSB.exe")));
+        }
+    
+        [Fact]
+        public void FailuresReachTheWindowWithTheirMessage()
+        {
+            // The update server is down.
+            var installer = new InstallerUnderTest(InstallerLaunchingAction.Run);
+            installer.InstallTo(_drive.Path);
+            Assert.Equal("Could not install", installer.Outcome);
+            Assert.Equal("Could not download the installation files.", installer.Status);
+            installer.Hide();
+
+            // Its version info does not parse.
+            using (var server = new TestServer())
+            {
+                File.WriteAllText(Path.Combine(server.Folder, "EncryptUSB_VersionInfo.xml"), "<NoVersionInfo/>");
+                installer = new InstallerUnderTest(InstallerLaunchingAction.Run);
+                installer.InstallTo(_drive.Path);
+                Assert.Equal("Could not install", installer.Outcome);
+                Assert.Equal("Could not download the installation files.", installer.Status);
+                installer.Hide();
+            }
+            Assert.Empty(Directory.GetFileSystemEntries(_drive.Path));
+        }
+
+        [Fact]
+        public void DriveResetRemovesOnlyTheCurrentAppFiles()
+        {
+            const string bin = ".ElsaTor/EncryptUSB/Windows/app/bin/";
+            PutOnDrive(bin + "old.dll", "old");
+            PutOnDrive(bin + "license.dat", "licence");
+            PutOnDrive(".ElsaTor/EncryptUSB/EncryptUSB.exe", "legacy app");
+
+            using (new TestServer())
+            {
+                var installer = new InstallerUnderTest(InstallerLaunchingAction.DriveReset);
+                installer.InstallTo(_drive.Path);
+                Assert.Equal("Drive reset complete", installer.Outcome);
+                installer.Hide();
+            }
+
+            Assert.False(File.Exists(OnDrive(bin + "old.dll")));
+            Assert.Equal("licence", File.ReadAllText(OnDrive(bin + "license.dat")));
+            Assert.Equal("legacy app", File.ReadAllText(OnDrive(".ElsaTor/EncryptUSB/EncryptUSB.exe")));
+        }
+
+        [Fact]
+        public void RunAfterAnUpdateStartsTheDriveAppWithTheUpdateSwitchAndExits()
+        {
+            var installer = new InstallerUnderTest(InstallerLaunchingAction.AppUpdate);
+            using (new TestServer())
+            {
+                installer.InstallTo(_drive.Path);
+            }
+            var launcher = OnDrive("EncryptUSB.exe");
+            var argsFile = OnDrive("launched-args.txt");
+            try
+            {
+                // Without the app on the drive there is nothing to run.
+                File.Move(launcher, launcher + ".away");
+                installer.Button.PerformClick();
+                Assert.Equal("Could not run", installer.Outcome);
+                Assert.Equal("Could not run EncryptUSB. Please check the drive.", installer.Status);
+                Assert.Equal(0, installer.ExitCalls);
+
+                File.Move(launcher + ".away", launcher);
+                installer.Button.PerformClick();
+                Assert.Equal(1, installer.ExitCalls);
+                Ui.PumpUntil(() => File.Exists(argsFile) && File.ReadAllText(argsFile).EndsWith("\n"), 20000);
+                Assert.Equal("EncryptUSB.exe: /AppUpdated", File.ReadAllLines(argsFile).Single());
+            }
+            finally
+            {
+                installer.Hide();
+                RenleNo.Utils.AppRunningControl.StopApp("EncryptUSB.exe", "", _drive.Path);
+            }
+        }
+    }
+}
