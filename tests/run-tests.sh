@@ -7,5 +7,5 @@ runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tool
 # The installer's temp folders and logs go to a folder of this run's.
 export TMPDIR=$(mktemp -d)
 trap 'rm -rf "$TMPDIR"' EXIT
-MONO_IOMAP=all xvfb-run -a -s "-screen 0 1024x768x24" mono "$runner" \
+MONO_IOMAP=all xvfb-run -a -s "-screen 0 1024x768x24" mono --debug "$runner" \
   "$root/tests/EncryptUSBInstaller.Tests/bin/Debug/EncryptUSBInstaller.Tests.dll" -noshadow

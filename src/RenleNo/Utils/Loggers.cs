@@ -38,7 +38,7 @@ namespace RenleNo.Utils
                 {
                     IOUtils.EnsureDirectoryExists(Path.GetDirectoryName(_path));
                     using (var stream = new FileStream(_path, FileMode.Append, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete))
-                    using (var writer = new StreamWriter(stream, Encoding.UTF8))
+                    using (var writer = new StreamWriter(stream, new UTF8Encoding(false)))
                     {
                         writer.WriteLine("{0:yyyy-MM-dd HH:mm:ss.fff} {1}", DateTime.Now, message);
                     }
