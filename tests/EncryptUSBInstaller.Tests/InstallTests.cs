@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using BeldaRel.Core.Installation;
@@ -8,29 +7,17 @@ using Xunit;
 
 namespace EncryptUSBInstaller.Tests
 {
-    public class InstallTests : IDisposable
+    public class InstallTests : DriveAndLocalAppDataTest
     {
-        private const string ProgId = "{89D8D7D7-B052-41fd-88B3-05028BE39550}";
-        private readonly TempFolder _localAppData = new TempFolder();
-        private readonly TempFolder _drive = new TempFolder();
-
-        public InstallTests()
+        public override void Dispose()
         {
-            // Mono's local application data folder.
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", _localAppData.Path);
-        }
-
-        public void Dispose()
-        {
-            new PostInstallerHelper().DeassociateElsatorExtensionWithApp(ProgId);
             InstallerUnderTest.RemoveShortcut();
-            _drive.Dispose();
-            _localAppData.Dispose();
+            base.Dispose();
         }
 
         private string OnDrive(string relativePath)
         {
-            return Path.Combine(_drive.Path, relativePath);
+            return Path.Combine(Drive.Path, relativePath);
         }
 
         private void PutOnDrive(string relativePath, string content)
@@ -45,7 +32,7 @@ namespace EncryptUSBInstaller.Tests
             using (new TestServer())
             {
                 var installer = new InstallerUnderTest(InstallerLaunchingAction.Run);
-                installer.InstallTo(_drive.Path);
+                installer.InstallTo(Drive.Path);
 
                 Assert.Equal("Install complete", installer.Outcome);
                 Assert.Equal("Run EncryptUSB", installer.Button.Text);
@@ -55,7 +42,7 @@ namespace EncryptUSBInstaller.Tests
             Assert.True(File.Exists(OnDrive("EncryptUSB.exe")));
             Assert.True(File.Exists(OnDrive(".ElsaTor/USB-to-Cloud.exe")));
             Assert.True(File.Exists(OnDrive(".ElsaTor/EncryptUSB/Windows/app/bin/EncryptUSB.exe")));
-            var localCopy = Path.Combine(_localAppData.Path, ".ElsaTor/EncryptUSB/EncryptUSB.exe");
+            var localCopy = Path.Combine(LocalAppData.Path, ".ElsaTor/EncryptUSB/EncryptUSB.exe");
             Assert.True(File.Exists(localCopy));
             Assert.True(new PostInstallerHelper().CheckAppInSystemRegisteredLatest(OnDrive(".ElsaTor/EncryptUSB/Windows/app/bin")));
             using (var extension = Registry.ClassesRoot.OpenSubKey(".elsator"))
@@ -82,7 +69,7 @@ namespace EncryptUSBInstaller.Tests
             using (new TestServer())
             {
                 var installer = new InstallerUnderTest(InstallerLaunchingAction.AppUpdate);
-                installer.InstallTo(_drive.Path);
+                installer.InstallTo(Drive.Path);
                 Assert.Equal("Update complete", installer.Outcome);
                 installer.Hide();
             }
@@ -101,7 +88,7 @@ namespace EncryptUSBInstaller.Tests
         {
             // The update server is down.
             var installer = new InstallerUnderTest(InstallerLaunchingAction.Run);
-            installer.InstallTo(_drive.Path);
+            installer.InstallTo(Drive.Path);
             Assert.Equal("Could not install", installer.Outcome);
             Assert.Equal("Could not download the installation files.", installer.Status);
             installer.Hide();
@@ -111,12 +98,12 @@ namespace EncryptUSBInstaller.Tests
             {
                 File.WriteAllText(Path.Combine(server.Folder, "EncryptUSB_VersionInfo.xml"), "<NoVersionInfo/>");
                 installer = new InstallerUnderTest(InstallerLaunchingAction.Run);
-                installer.InstallTo(_drive.Path);
+                installer.InstallTo(Drive.Path);
                 Assert.Equal("Could not install", installer.Outcome);
                 Assert.Equal("Could not download the installation files.", installer.Status);
                 installer.Hide();
             }
-            Assert.Empty(Directory.GetFileSystemEntries(_drive.Path));
+            Assert.Empty(Directory.GetFileSystemEntries(Drive.Path));
         }
 
         [Fact]
@@ -130,7 +117,7 @@ namespace EncryptUSBInstaller.Tests
             using (new TestServer())
             {
                 var installer = new InstallerUnderTest(InstallerLaunchingAction.DriveReset);
-                installer.InstallTo(_drive.Path);
+                installer.InstallTo(Drive.Path);
                 Assert.Equal("Drive reset complete", installer.Outcome);
                 installer.Hide();
             }
@@ -146,7 +133,7 @@ namespace EncryptUSBInstaller.Tests
             var installer = new InstallerUnderTest(InstallerLaunchingAction.AppUpdate);
             using (new TestServer())
             {
-                installer.InstallTo(_drive.Path);
+                installer.InstallTo(Drive.Path);
             }
             var launcher = OnDrive("EncryptUSB.exe");
             var argsFile = OnDrive("launched-args.txt");
@@ -168,7 +155,7 @@ namespace EncryptUSBInstaller.Tests
             finally
             {
                 installer.Hide();
-                RenleNo.Utils.AppRunningControl.StopApp("EncryptUSB.exe", "", _drive.Path);
+                RenleNo.Utils.AppRunningControl.StopApp("EncryptUSB.exe", "", Drive.Path);
             }
         }
     }

@@ -15,7 +15,7 @@ namespace EncryptUSBInstaller.Tests
     /// <summary>
     /// A folder of its own for one test, removed afterwards.
     /// </summary>
-    internal sealed class TempFolder : IDisposable
+    public sealed class TempFolder : IDisposable
     {
         public TempFolder()
         {
@@ -164,6 +164,29 @@ namespace EncryptUSBInstaller.Tests
             try { _server.Kill(); _server.WaitForExit(5000); } catch (InvalidOperationException) { }
             _server.Dispose();
             _folder.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// A drive folder and Mono's local application data folder of a test's own; the .elsator
+    /// association that an install makes is removed afterwards.
+    /// </summary>
+    public abstract class DriveAndLocalAppDataTest : IDisposable
+    {
+        protected const string ProgId = "{89D8D7D7-B052-41fd-88B3-05028BE39550}";
+        protected readonly TempFolder LocalAppData = new TempFolder();
+        protected readonly TempFolder Drive = new TempFolder();
+
+        protected DriveAndLocalAppDataTest()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", LocalAppData.Path);
+        }
+
+        public virtual void Dispose()
+        {
+            new BeldaRel.Core.Installation.PostInstallerHelper().DeassociateElsatorExtensionWithApp(ProgId);
+            Drive.Dispose();
+            LocalAppData.Dispose();
         }
     }
 }
