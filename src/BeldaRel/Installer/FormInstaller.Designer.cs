@@ -195,6 +195,8 @@ namespace BeldaRel.Installer
             this.Load += new System.EventHandler(this.FormInstaller_Load);
             this.Shown += new System.EventHandler(this.FormInstaller_Shown);
             this.MouseDown += new System.Windows.Forms.MouseEventHandler(this.FormInstaller_MouseDown);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.FormInstaller_FormClosing);
+            this.HelpButtonClicked += new System.ComponentModel.CancelEventHandler(this.FormInstaller_HelpButtonClicked);
             this.ResumeLayout(false);
 
         }

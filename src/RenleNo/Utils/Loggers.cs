@@ -17,8 +17,8 @@ namespace RenleNo.Utils
     }
 
     /// <summary>
-    /// Appends timestamped lines to a text file; the folder is created first and the file stays
-    /// readable by others while it is written.
+    /// Appends timestamped lines to a text file; the folder is created with the logger, and the
+    /// file stays readable by others while it is written.
     /// </summary>
     public class TextFileLogger : ILog
     {
@@ -28,6 +28,7 @@ namespace RenleNo.Utils
         public TextFileLogger(string path)
         {
             _path = path;
+            IOUtils.EnsureDirectoryExists(Path.GetDirectoryName(path));
         }
 
         public void Log(string message)
@@ -36,7 +37,6 @@ namespace RenleNo.Utils
             {
                 try
                 {
-                    IOUtils.EnsureDirectoryExists(Path.GetDirectoryName(_path));
                     using (var stream = new FileStream(_path, FileMode.Append, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete))
                     using (var writer = new StreamWriter(stream, new UTF8Encoding(false)))
                     {
