@@ -35,6 +35,7 @@ namespace EncryptUSBInstaller.Tests
                 installer.InstallTo(Drive.Path);
 
                 Assert.Equal("Install complete", installer.Outcome);
+                Assert.Equal(100, Ui.Control<System.Windows.Forms.ProgressBar>(installer, "progressInstalling").Value);
                 Assert.Equal("Run EncryptUSB", installer.Button.Text);
                 Assert.True(installer.Button.Enabled);
                 installer.Hide();
