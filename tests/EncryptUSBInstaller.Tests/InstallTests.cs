@@ -50,7 +50,8 @@ namespace EncryptUSBInstaller.Tests
             using (var command = Registry.ClassesRoot.OpenSubKey(ProgId + @"\shell\open\command"))
             {
                 Assert.Equal(ProgId, extension.GetValue(""));
-                Assert.EndsWith("EncryptUSB.exe -OpenShell \"%1\"", (string)command.GetValue(""));
+                // Quoted, as the local application data folder may hold spaces.
+                Assert.Matches("^\"[^\"]+EncryptUSB.exe\" -OpenShell \"%1\"$", (string)command.GetValue(""));
             }
         }
 

@@ -142,11 +142,11 @@ namespace BeldaRel.Core.Installation
             try
             {
                 String exePath = (cryptUSBAppDataDirPath + @"\" + "EncryptUSB.exe").Replace(@"\\", @"\");
-                // The shell puts the opened file's path in place of %1, e.g. "...\EncryptUSB.exe
-                // -OpenShell "D:\a.elsator"".
+                // The shell puts the opened file's path in place of %1. Both paths are quoted, as
+                // either may hold spaces: "C:\Users\Ann Lee\...\EncryptUSB.exe" -OpenShell "D:\a.elsator".
                 assocManager.Associate(
                     progId,
-                    String.Format("{0} -OpenShell \"%1\"", exePath),
+                    String.Format("\"{0}\" -OpenShell \"%1\"", exePath),
                     /* File extensions. */ ".elsator");
             }
             catch { }
@@ -383,7 +383,7 @@ namespace BeldaRel.Core.Installation
                 procStartInfo.CreateNoWindow = true;
                 procStartInfo.FileName = exePath;
                 procStartInfo.Arguments = arguments;
-                procStartInfo.UseShellExecute = false;
+                procStartInfo.UseShellExecute = true;
                 procStartInfo.Verb = "runas";
 
                 // Run the command and return process Exit Code.
