@@ -93,19 +93,45 @@ namespace EncryptUSBInstaller.Tests
             installer.InstallTo(Drive.Path);
             Assert.Equal("Could not install", installer.Outcome);
             Assert.Equal("Could not download the installation files.", installer.Status);
+            // Another drive can be picked, or the list refreshed.
+            Assert.True(Ui.Control<System.Windows.Forms.ComboBox>(installer, "cbDrives").Visible);
+            Assert.True(Ui.Control<System.Windows.Forms.Button>(installer, "btnRefreshDrives").Visible);
             installer.Hide();
 
-            // Its version info does not parse.
             using (var server = new TestServer())
             {
-                File.WriteAllText(Path.Combine(server.Folder, "EncryptUSB_VersionInfo.xml"), "<NoVersionInfo/>");
+                var versionInfo = Path.Combine(server.Folder, "EncryptUSB_VersionInfo.xml");
+                var zip = Path.Combine(server.Folder, "EncryptUSB_Installation.zip");
+                var goodVersionInfo = File.ReadAllText(versionInfo);
+
+                // Its version info does not parse.
+                File.WriteAllText(versionInfo, "<NoVersionInfo/>");
                 installer = new InstallerUnderTest(InstallerLaunchingAction.Run);
                 installer.InstallTo(Drive.Path);
                 Assert.Equal("Could not install", installer.Outcome);
                 Assert.Equal("Could not download the installation files.", installer.Status);
                 installer.Hide();
+
+                // Its installation zip is missing.
+                File.WriteAllText(versionInfo, goodVersionInfo);
+                File.Delete(zip);
+                installer = new InstallerUnderTest(InstallerLaunchingAction.Run);
+                installer.InstallTo(Drive.Path);
+                Assert.Equal("Could not install", installer.Outcome);
+                Assert.Equal("Could not download the installation files.", installer.Status);
+                installer.Hide();
+                Assert.Empty(Directory.GetFileSystemEntries(Drive.Path));
+
+                // Its installation zip is broken: an update keeps the installed app.
+                File.WriteAllText(zip, "not a zip");
+                PutOnDrive(".ElsaTor/EncryptUSB/Windows/app/bin/EncryptUSB.exe", "old app");
+                installer = new InstallerUnderTest(InstallerLaunchingAction.AppUpdate);
+                installer.InstallTo(Drive.Path);
+                Assert.Equal("Could not update", installer.Outcome);
+                Assert.Equal("Could not download the installation files.", installer.Status);
+                installer.Hide();
+                Assert.Equal("old app", File.ReadAllText(OnDrive(".ElsaTor/EncryptUSB/Windows/app/bin/EncryptUSB.exe")));
             }
-            Assert.Empty(Directory.GetFileSystemEntries(Drive.Path));
         }
 
         [Fact]

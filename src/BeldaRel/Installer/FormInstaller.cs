@@ -172,7 +172,9 @@ namespace BeldaRel.Installer
                 btnOk.Enabled = true;
                 btnOk.BackgroundImage = Resource.button_restore_1;
                 btnRefreshDrives.Enabled = true;
+                btnRefreshDrives.Visible = true;
                 cbDrives.Enabled = true;
+                cbDrives.Visible = true;
                 lblInstallationComplete.Text =
                     LaunchingAction == InstallerLaunchingAction.AppUpdate ? Resource.InstallationComplete_CouldNotUpdate :
                     LaunchingAction == InstallerLaunchingAction.DriveReset ? Resource.InstallationComplete_CouldNotCompleteDriveReset :

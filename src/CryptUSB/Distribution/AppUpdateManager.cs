@@ -359,7 +359,7 @@ namespace CryptUSB.Distribution
 					this._bDownloadCompleted = false;
 					this._bInstallationDownloadedSuccessfully = false;
 					timeoutWebClient.DownloadFileAsync(new Uri(currentVersionInstallationFileUrl), installationFilePath);
-					for (int i = 0; i < 600; i++)
+					for (int i = 0; i < (int)TimeSpan.FromHours(1.0).TotalSeconds; i++)
 					{
 						Thread.Sleep(1000);
 						if (this._bDownloadCompleted)
@@ -425,6 +425,11 @@ namespace CryptUSB.Distribution
 						{
 							AppUpdateManager.ProcessWaitForExitTimeout
 						});
+						return false;
+					}
+					if (process.ExitCode != 0)
+					{
+						return false;
 					}
 				}
 			}
@@ -1031,12 +1036,12 @@ namespace CryptUSB.Distribution
 						{
 							this.TryInvokeUpdateCaller(new AppUpdateNotCompleted(this._updateCaller.AppUpdateNotCompleted), new object[]
 							{
-								Resource.YourVersionIsCurrentDisplayText
+								Resource.CouldNotUpdateDisplayTextDueException
 							});
 						}
 						else if (this._appTrayNotifier != null)
 						{
-							this._appTrayNotifier.ShowGeneralNotification(Resource.YourVersionIsCurrentDisplayText, false, null);
+							this._appTrayNotifier.ShowGeneralNotification(Resource.CouldNotUpdateDisplayTextDueException, false, null);
 						}
 						result = AppUpdateManager.AppUpdateResult.InternalError;
 						result2 = false;
@@ -1079,12 +1084,12 @@ namespace CryptUSB.Distribution
 							{
 								this.TryInvokeUpdateCaller(new AppUpdateNotCompleted(this._updateCaller.AppUpdateNotCompleted), new object[]
 								{
-									Resource.YourVersionIsCurrentDisplayText
+									Resource.CouldNotDownloadInstallationDisplayText
 								});
 							}
 							else if (this._appTrayNotifier != null)
 							{
-								this._appTrayNotifier.ShowGeneralNotification(Resource.YourVersionIsCurrentDisplayText, false, null);
+								this._appTrayNotifier.ShowGeneralNotification(Resource.CouldNotDownloadInstallationDisplayText, false, null);
 							}
 							result = AppUpdateManager.AppUpdateResult.CouldNotDownloadAppUpdate;
 							result2 = false;
@@ -1134,6 +1139,28 @@ namespace CryptUSB.Distribution
 									result2 = false;
 									return result2;
 								}
+							}
+							else
+							{
+								// A broken archive leaves the installed app and the drive as they are.
+								this.WriteLog("RunAppUpdate: Failed to unzip {0}.", new object[]
+								{
+									text
+								});
+								if (this._updateCaller != null)
+								{
+									this.TryInvokeUpdateCaller(new AppUpdateNotCompleted(this._updateCaller.AppUpdateNotCompleted), new object[]
+									{
+										Resource.CouldNotDownloadInstallationDisplayText
+									});
+								}
+								else if (this._appTrayNotifier != null)
+								{
+									this._appTrayNotifier.ShowGeneralNotification(Resource.CouldNotDownloadInstallationDisplayText, false, null);
+								}
+								result = AppUpdateManager.AppUpdateResult.CouldNotExtractAppUpdate;
+								result2 = false;
+								return result2;
 							}
 							this.WriteLog("Removing files before updating...", new object[0]);
 							bool flag2 = this.RemoveFilesBeforeUpdating(this._driveRootPath, this._removeBeforeUpdating);
