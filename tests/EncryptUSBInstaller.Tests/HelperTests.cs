@@ -115,12 +115,18 @@ namespace EncryptUSBInstaller.Tests
                     return new[] { contentType, body };
                 });
 
+                // The stream was just written, so it stands at its end.
+                var stream = new MemoryStream();
+                stream.Write(Encoding.UTF8.GetBytes("stream content"), 0, 14);
                 var parameters = new Dictionary<string, object>
                 {
                     { "name", "value" },
-                    { "file", new FileParameter(null, Encoding.UTF8.GetBytes("file content"), "a.txt", "text/plain") }
+                    { "file", new FileParameter(null, Encoding.UTF8.GetBytes("file content"), "a.txt", "text/plain") },
+                    { "stream", new FileParameter(stream, "b.txt") }
                 };
-                using (var response = FormUpload.MultipartFormDataPost(prefix, "tests", parameters))
+                var post = Task.Run(() => FormUpload.MultipartFormDataPost(prefix, "tests", parameters));
+                Assert.True(post.Wait(20000), "the upload did not end");
+                using (var response = post.Result)
                 {
                     Assert.Equal(HttpStatusCode.OK, response.StatusCode);
                 }
@@ -130,7 +136,8 @@ namespace EncryptUSBInstaller.Tests
                 var boundary = contentTypeAndBody[0].Substring("multipart/form-data; boundary=".Length);
                 Assert.Equal(
                     "--" + boundary + "\r\nContent-Disposition: form-data; name=\"name\"\r\n\r\nvalue\r\n" +
-                    "--" + boundary + "\r\nContent-Disposition: form-data; name=\"file\"; filename=\"a.txt\";\r\nContent-Type: text/plain\r\n\r\nfile content" +
+                    "--" + boundary + "\r\nContent-Disposition: form-data; name=\"file\"; filename=\"a.txt\";\r\nContent-Type: text/plain\r\n\r\nfile content\r\n" +
+                    "--" + boundary + "\r\nContent-Disposition: form-data; name=\"stream\"; filename=\"b.txt\";\r\nContent-Type: application/octet-stream\r\n\r\nstream content" +
                     "\r\n--" + boundary + "--\r\n",
                     contentTypeAndBody[1]);
             }

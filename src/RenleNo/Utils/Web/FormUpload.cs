@@ -37,7 +37,7 @@ namespace RenleNo.Utils.Web
 		}
 
         /// <summary>
-        /// Copies data from the source to the destination, but does not sets the destination to the begining of stream ad so on...
+        /// Copies the whole source, from its beginning, to the destination, but does not sets the destination to the begining of stream ad so on...
         /// Follow after using if necessary.
         /// </summary>
         /// <param name="srcStream"></param>
@@ -45,6 +45,7 @@ namespace RenleNo.Utils.Web
         private static void CopyStreamTo(Stream srcStream, Stream destStream, out long contentLength)
         {
             contentLength = srcStream.Length;
+            srcStream.Position = 0;
 
             int bytesCount = 32 * 1024;
             long dataSended = 0;
