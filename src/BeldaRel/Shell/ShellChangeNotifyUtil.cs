@@ -104,7 +104,13 @@ namespace BeldaRel.Shell
         /// </summary>
         private static void ShellChangeNotify(ShellChangeNotifyUtil.SHCNE eventId, string path1, string path2 = null)
         {
-            ShellChangeNotifyUtil.SHChangeNotify(eventId, ShellChangeNotifyUtil.SHCNF.SHCNF_PATHW, ShellChangeNotifyUtil.ManagedStringToUnmanagedHelper.GetIntPtr(new ShellChangeNotifyUtil.ManagedStringToUnmanagedHelper(path1)), ShellChangeNotifyUtil.ManagedStringToUnmanagedHelper.GetIntPtr(new ShellChangeNotifyUtil.ManagedStringToUnmanagedHelper(path2)));
+            // The helpers are kept alive until the call returns, so their finalizers cannot free
+            // the paths while the shell reads them.
+            var helper1 = new ShellChangeNotifyUtil.ManagedStringToUnmanagedHelper(path1);
+            var helper2 = new ShellChangeNotifyUtil.ManagedStringToUnmanagedHelper(path2);
+            ShellChangeNotifyUtil.SHChangeNotify(eventId, ShellChangeNotifyUtil.SHCNF.SHCNF_PATHW, ShellChangeNotifyUtil.ManagedStringToUnmanagedHelper.GetIntPtr(helper1), ShellChangeNotifyUtil.ManagedStringToUnmanagedHelper.GetIntPtr(helper2));
+            GC.KeepAlive(helper1);
+            GC.KeepAlive(helper2);
         }
         public static void NotifyCreate(string item)
         {
@@ -153,7 +159,9 @@ namespace BeldaRel.Shell
         public static void NotifyATTRIBUTES(string path)
         {
             string secondItem = null;
-            ShellChangeNotifyUtil.SHChangeNotify(ShellChangeNotifyUtil.SHCNE.SHCNE_ATTRIBUTES, ShellChangeNotifyUtil.SHCNF.SHCNF_PATHW, ShellChangeNotifyUtil.ManagedStringToUnmanagedHelper.GetIntPtr(new ShellChangeNotifyUtil.ManagedStringToUnmanagedHelper(path)), ShellChangeNotifyUtil.ManagedStringToUnmanagedHelper.GetIntPtr(new ShellChangeNotifyUtil.ManagedStringToUnmanagedHelper(secondItem)));
+            var pathHelper = new ShellChangeNotifyUtil.ManagedStringToUnmanagedHelper(path);
+            ShellChangeNotifyUtil.SHChangeNotify(ShellChangeNotifyUtil.SHCNE.SHCNE_ATTRIBUTES, ShellChangeNotifyUtil.SHCNF.SHCNF_PATHW, ShellChangeNotifyUtil.ManagedStringToUnmanagedHelper.GetIntPtr(pathHelper), ShellChangeNotifyUtil.ManagedStringToUnmanagedHelper.GetIntPtr(new ShellChangeNotifyUtil.ManagedStringToUnmanagedHelper(secondItem)));
+            GC.KeepAlive(pathHelper);
         }
 
         public static void NotifyUpdateDir(string directoryPath)
