@@ -735,6 +735,9 @@ namespace BeldaRel.Removable
                 //save the drive directory for future use
                 this._driveDir = dirPath;
 
+                // A registration still held, e.g. on a second volume arrival, is released first.
+                this.UnregisterForDeviceChange();
+
                 //OpenDirectory might return with null value, which will follow a exception of Marshal.SizeOf(devHandle) within registerDeviceNotification
                 var deviceHandle = dirPath == null ? IntPtr.Zero : Native.OpenDirectory(dirPath);
 
@@ -783,6 +786,7 @@ namespace BeldaRel.Removable
                 // back to WndProc. A zero result leaves mDeviceNotifyHandle zero, which
                 // UnregisterForDeviceChange skips.
                 this.mDeviceNotifyHandle = Native.RegisterDeviceNotification(Handle, buffer, 0);
+                Marshal.FreeHGlobal(buffer);
             }
 
             private void UnregisterForDeviceChange()

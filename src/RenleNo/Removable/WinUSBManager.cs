@@ -454,6 +454,9 @@ namespace RenleNo.Removable
                     return;
                 }
 
+                // A registration still held, e.g. on a second device arrival, is released first.
+                UnregisterForDeviceChange();
+
                 var dirHandle = (dirPath == null) ? IntPtr.Zero : Native.OpenDirectory(dirPath);
                 if (dirHandle == IntPtr.Zero)
                 {
@@ -477,6 +480,7 @@ namespace RenleNo.Removable
                     Marshal.StructureToPtr(broadcastHandle, buffer, true);
 
                     mDeviceNotifyHandle = Native.RegisterDeviceNotification(Handle, buffer, 0);
+                    Marshal.FreeHGlobal(buffer);
                 }
             }
 
