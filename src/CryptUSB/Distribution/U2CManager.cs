@@ -581,6 +581,14 @@ namespace CryptUSB.Distribution
                                     int waitResult = WaitHandle.WaitAny(new WaitHandle[] { _eventThreadsStop, ewh }, 5000);
                                     if (waitResult == 0) // _eventThreadsStop is set
                                     {
+                                        try
+                                        {
+                                            proc.Kill();
+                                            proc.Dispose();
+                                        }
+                                        catch
+                                        {
+                                        }
                                         return false;
                                     }
 
@@ -689,6 +697,10 @@ namespace CryptUSB.Distribution
         {
             if (_eventThreadsStop.WaitOne(0))
             {
+                if (_dsProcess != null)
+                {
+                    _dsProcess.Dispose();
+                }
                 _dsProcess = null;
                 _isMainAppRunning = null;
 
