@@ -25,7 +25,13 @@ namespace BrendanGrant.Helpers.FileAssociation
             {
                 for (int i = 0; i < strArray.Length; i++)
                 {
+                    // Each key is closed once its child is open; the root stays open.
+                    RegistryKey parentKey = registryKey;
                     registryKey = registryKey.OpenSubKey(strArray[i]);
+                    if (i > 0)
+                    {
+                        parentKey.Close();
+                    }
                     if (registryKey == null)
                     {
                         return null;
@@ -34,7 +40,10 @@ namespace BrendanGrant.Helpers.FileAssociation
                     {
                         // Expandable strings come back as stored, with their %VAR% references not
                         // expanded.
-                        return registryKey.GetValue(valueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+                        using (registryKey)
+                        {
+                            return registryKey.GetValue(valueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+                        }
                     }
                 }
                 return null;
@@ -70,16 +79,18 @@ namespace BrendanGrant.Helpers.FileAssociation
                             // A new value is always written as a DWORD. An existing value keeps
                             // its stored kind: DWORD, four binary bytes or text. Any other
                             // existing kind is left unchanged.
+                            // A uint is stored by its bits, since a DWORD takes a signed int.
+                            object dword = (value is uint) ? unchecked((int)(uint)value) : value;
                             if (registryKey.GetValue(valueName, null) == null)
                             {
-                                registryKey.SetValue(valueName, value, RegistryValueKind.DWord);
+                                registryKey.SetValue(valueName, dword, RegistryValueKind.DWord);
                             }
                             else
                             {
                                 RegistryValueKind valueKind = registryKey.GetValueKind(valueName);
                                 if (valueKind == RegistryValueKind.DWord)
                                 {
-                                    registryKey.SetValue(valueName, value, RegistryValueKind.DWord);
+                                    registryKey.SetValue(valueName, dword, RegistryValueKind.DWord);
                                 }
                                 else if (valueKind == RegistryValueKind.Binary)
                                 {
@@ -106,6 +117,10 @@ namespace BrendanGrant.Helpers.FileAssociation
                             registryKey.SetValue(valueName, ((Guid)value).ToString("B"));
                         }
                     }
+                    if (i > 0)
+                    {
+                        parentKey.Close();
+                    }
                     parentKey = registryKey;
                 }
                 if (registryKey != null)
@@ -126,7 +141,12 @@ namespace BrendanGrant.Helpers.FileAssociation
             {
                 for (int i = 0; i < strArray.Length; i++)
                 {
+                    RegistryKey parentKey = registryKey;
                     registryKey = registryKey.OpenSubKey(strArray[i], true);
+                    if (i > 0)
+                    {
+                        parentKey.Close();
+                    }
                     if (registryKey == null)
                     {
                         return;
@@ -134,6 +154,7 @@ namespace BrendanGrant.Helpers.FileAssociation
                     if (i == (strArray.Length - 1))
                     {
                         registryKey.DeleteValue(valueName, false);
+                        registryKey.Close();
                     }
                 }
             }
