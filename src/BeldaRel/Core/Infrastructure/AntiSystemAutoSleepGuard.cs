@@ -19,6 +19,7 @@ namespace BeldaRel.Core.Infrastructure
         public void Dispose()
         {
             tes.Dispose();
+            GC.SuppressFinalize(this);
         }
 
         ~AntiSystemAutoSleepGuard()

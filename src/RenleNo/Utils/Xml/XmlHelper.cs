@@ -31,7 +31,7 @@ namespace RenleNo.Utils.Xml
 			catch (System.InvalidOperationException ex)
 			{
 				string details = ex.Message + (ex.InnerException != null ? ": " + ex.InnerException.Message : "");
-				resultMessage = string.Format("Internal error {0} during parsing xml", ex.Message);
+				resultMessage = string.Format("Internal error {0} during parsing xml", details);
 				return null;
 			}
 
