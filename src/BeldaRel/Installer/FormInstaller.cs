@@ -172,9 +172,10 @@ namespace BeldaRel.Installer
                 btnOk.Enabled = true;
                 btnOk.BackgroundImage = Resource.button_restore_1;
                 btnRefreshDrives.Enabled = true;
-                btnRefreshDrives.Visible = true;
+                // An install started from the drive list may go on with another drive.
+                btnRefreshDrives.Visible = !IsDriveLetterPreset;
                 cbDrives.Enabled = true;
-                cbDrives.Visible = true;
+                cbDrives.Visible = !IsDriveLetterPreset;
                 lblInstallationComplete.Text =
                     LaunchingAction == InstallerLaunchingAction.AppUpdate ? Resource.InstallationComplete_CouldNotUpdate :
                     LaunchingAction == InstallerLaunchingAction.DriveReset ? Resource.InstallationComplete_CouldNotCompleteDriveReset :
