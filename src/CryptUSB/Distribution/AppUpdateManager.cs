@@ -359,7 +359,7 @@ namespace CryptUSB.Distribution
 					this._bDownloadCompleted = false;
 					this._bInstallationDownloadedSuccessfully = false;
 					timeoutWebClient.DownloadFileAsync(new Uri(currentVersionInstallationFileUrl), installationFilePath);
-					for (int i = 0; i < (int)TimeSpan.FromHours(1.0).TotalSeconds; i++)
+					for (int i = 0; i < timeoutWebClient.Timeout / 1000; i++)
 					{
 						Thread.Sleep(1000);
 						if (this._bDownloadCompleted)
