@@ -28,7 +28,7 @@ namespace CryptUSB.Distribution
 {
 	public class AppUpdateManager : IAppUpdateManager
 	{
-		private static string _installerTmpDir = Path.Combine(Path.GetTempPath(), string.Format("elsaTor_install_{0}", Process.GetCurrentProcess().Id));
+		private static string _installerTmpDir = Path.Combine(Path.GetTempPath(), string.Format(INSTALLER_TMP_DIR_TMPL, Process.GetCurrentProcess().Id));
 
 		protected enum AppUpdateResult
 		{
@@ -206,38 +206,35 @@ namespace CryptUSB.Distribution
 
 		private bool CheckAvailableAppVersion(out EncryptUSB_VersionInfo versionInfo)
 		{
-			string text;
-			versionInfo = this.GetVersionInfofromHTTP(out text);
+			string updateCheckMessage;
+			versionInfo = this.GetVersionInfofromHTTP(out updateCheckMessage);
 			if (versionInfo == null)
 			{
 				return false;
 			}
-			Version version;
-			if (!Version.TryParse(versionInfo.CurrentVersion ?? "", out version))
+			Version availableVersion;
+			if (!Version.TryParse(versionInfo.CurrentVersion ?? "", out availableVersion))
 			{
 				return false;
 			}
 			Version thisAppVersion = this.GetThisAppVersion();
-			return thisAppVersion < version;
+			return thisAppVersion < availableVersion;
 		}
 
 		public void CheckIfAppNewerVersionAvailableAndNotifyResult()
 		{
 			if (this._updateCheckCaller != null)
 			{
-				this._updateCheckCaller.Invoke(new UpdateCheckStarted(this._updateCheckCaller.UpdateCheckStarted), new object[0]);
+				this._updateCheckCaller.Invoke(new UpdateCheckStarted(this._updateCheckCaller.UpdateCheckStarted));
 			}
-			EncryptUSB_VersionInfo encryptUSB_VersionInfo;
-			bool flag = this.CheckAvailableAppVersion(out encryptUSB_VersionInfo);
-			if (flag)
+			EncryptUSB_VersionInfo versionInfo;
+			bool newerVersionAvailable = this.CheckAvailableAppVersion(out versionInfo);
+			if (newerVersionAvailable)
 			{
-				this._availableVersionInfo = encryptUSB_VersionInfo;
+				this._availableVersionInfo = versionInfo;
 				if (this._updateCheckCaller != null)
 				{
-					this._updateCheckCaller.Invoke(new UpdateCheckCompleted(this._updateCheckCaller.UpdateCheckCompleted), new object[]
-					{
-						flag
-					});
+					this._updateCheckCaller.Invoke(new UpdateCheckCompleted(this._updateCheckCaller.UpdateCheckCompleted), newerVersionAvailable);
 					return;
 				}
 				if (this._appTrayNotifier != null)
@@ -250,10 +247,7 @@ namespace CryptUSB.Distribution
 			{
 				if (this._updateCheckCaller != null)
 				{
-					this._updateCheckCaller.Invoke(new UpdateCheckCompleted(this._updateCheckCaller.UpdateCheckCompleted), new object[]
-					{
-						flag
-					});
+					this._updateCheckCaller.Invoke(new UpdateCheckCompleted(this._updateCheckCaller.UpdateCheckCompleted), newerVersionAvailable);
 					return;
 				}
 				if (this._appTrayNotifier != null)
@@ -267,19 +261,16 @@ namespace CryptUSB.Distribution
 		{
 			if (this._updateCheckCaller != null)
 			{
-				this._updateCheckCaller.Invoke(new UpdateCheckStarted(this._updateCheckCaller.UpdateCheckStarted), new object[0]);
+				this._updateCheckCaller.Invoke(new UpdateCheckStarted(this._updateCheckCaller.UpdateCheckStarted));
 			}
-			EncryptUSB_VersionInfo encryptUSB_VersionInfo;
-			bool flag = this.CheckAvailableAppVersion(out encryptUSB_VersionInfo);
-			if (flag)
+			EncryptUSB_VersionInfo versionInfo;
+			bool newerVersionAvailable = this.CheckAvailableAppVersion(out versionInfo);
+			if (newerVersionAvailable)
 			{
-				this._availableVersionInfo = encryptUSB_VersionInfo;
+				this._availableVersionInfo = versionInfo;
 				if (this._updateCheckCaller != null)
 				{
-					this._updateCheckCaller.Invoke(new UpdateCheckCompleted(this._updateCheckCaller.UpdateCheckCompleted), new object[]
-					{
-						flag
-					});
+					this._updateCheckCaller.Invoke(new UpdateCheckCompleted(this._updateCheckCaller.UpdateCheckCompleted), newerVersionAvailable);
 					return;
 				}
 				if (this._appTrayNotifier != null)
@@ -290,10 +281,7 @@ namespace CryptUSB.Distribution
 			}
 			else if (this._updateCheckCaller != null)
 			{
-				this._updateCheckCaller.Invoke(new UpdateCheckCompleted(this._updateCheckCaller.UpdateCheckCompleted), new object[]
-				{
-					flag
-				});
+				this._updateCheckCaller.Invoke(new UpdateCheckCompleted(this._updateCheckCaller.UpdateCheckCompleted), newerVersionAvailable);
 			}
 		}
 
@@ -306,17 +294,13 @@ namespace CryptUSB.Distribution
 		{
 			if (this._updateCaller != null)
 			{
-				int num = this._installationDownloadingProgressStart + (int)(0.01 * (double)e.ProgressPercentage * (double)(this._installationDownloadingProgressEnd - this._installationDownloadingProgressStart));
-				this.TryInvokeUpdateCaller(new AppUpdateProgress(this._updateCaller.AppUpdateProgress), new object[]
-				{
-					num
-				});
+				int progress = this._installationDownloadingProgressStart + (int)(0.01 * e.ProgressPercentage * (this._installationDownloadingProgressEnd - this._installationDownloadingProgressStart));
+				this.TryInvokeUpdateCaller(new AppUpdateProgress(this._updateCaller.AppUpdateProgress), progress);
 			}
 		}
 
 		private bool TryInvokeUpdateCaller(Delegate targetMethod, params object[] args)
 		{
-			bool result;
 			try
 			{
 				if (this._updateCaller == null)
@@ -324,13 +308,12 @@ namespace CryptUSB.Distribution
 					throw new NullReferenceException("_updateCaller is null.");
 				}
 				this._updateCaller.Invoke(targetMethod, args);
-				result = true;
+				return true;
 			}
 			catch (Exception)
 			{
-				result = false;
+				return false;
 			}
-			return result;
 		}
 
 		private void installation_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
@@ -372,16 +355,11 @@ namespace CryptUSB.Distribution
 			catch (WebException ex)
 			{
 				this._log.Log("DownloadInstallationVersionFromHTTPToAppFolder web error: " + ex.ToString());
-				if (ex.Response is HttpWebResponse)
-				{
-					HttpStatusCode statusCode = ((HttpWebResponse)ex.Response).StatusCode;
-					return false;
-				}
 				return false;
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				this._log.Log("DownloadInstallationVersionFromHTTPToAppFolder error: " + ex2.ToString());
+				this._log.Log("DownloadInstallationVersionFromHTTPToAppFolder error: " + ex.ToString());
 				return false;
 			}
 			return this._bInstallationDownloadedSuccessfully;
@@ -401,30 +379,21 @@ namespace CryptUSB.Distribution
 			{
 				return false;
 			}
-			string str = string.Format("\"{0}\" \"{1}\" /Y /F /I", sourcePath, destPath);
-			AppUpdateManager.CurrentLog.Log("AppUpdateManager.XCopy: xcopy {0}", new object[]
-			{
-				str
-			});
+			string arguments = string.Format("\"{0}\" \"{1}\" /Y /F /I", sourcePath, destPath);
+			AppUpdateManager.CurrentLog.Log("AppUpdateManager.XCopy: xcopy {0}", arguments);
 			try
 			{
-				ProcessStartInfo startInfo = new ProcessStartInfo("xcopy", str)
+				ProcessStartInfo startInfo = new ProcessStartInfo("xcopy", arguments)
 				{
 					CreateNoWindow = true,
 					WindowStyle = ProcessWindowStyle.Hidden
 				};
 				using (Process process = Process.Start(startInfo))
 				{
-					AppUpdateManager.CurrentLog.Log("AppUpdateManager.XCopy: HasExited: {0}", new object[]
-					{
-						process.HasExited
-					});
+					AppUpdateManager.CurrentLog.Log("AppUpdateManager.XCopy: HasExited: {0}", process.HasExited);
 					if (!process.WaitForExit(AppUpdateManager.ProcessWaitForExitTimeout))
 					{
-						AppUpdateManager.CurrentLog.Log("AppUpdateManager.XCopy: WaitForExit timeout: {0}", new object[]
-						{
-							AppUpdateManager.ProcessWaitForExitTimeout
-						});
+						AppUpdateManager.CurrentLog.Log("AppUpdateManager.XCopy: WaitForExit timeout: {0}", AppUpdateManager.ProcessWaitForExitTimeout);
 						return false;
 					}
 					if (process.ExitCode != 0)
@@ -448,19 +417,16 @@ namespace CryptUSB.Distribution
 				using (ZipFile zipFile = ZipFile.Read(sourcePath))
 				{
 					int progress = progressStart;
-					double num = zipFile.Count > 0 ? (1.0 / (double)zipFile.Count) : 1.0;
-					double num2 = 0.0;
+					double progressStep = zipFile.Count > 0 ? (1.0 / zipFile.Count) : 1.0;
+					double completedShare = 0.0;
 					foreach (ZipEntry zipEntry in zipFile)
 					{
 						zipEntry.Extract(destPath, ExtractExistingFileAction.OverwriteSilently);
-						num2 += num;
-						progress = progressStart + (int)(num2 * (double)(progressEnd - progressStart));
+						completedShare += progressStep;
+						progress = progressStart + (int)(completedShare * (progressEnd - progressStart));
 						if (updateCaller != null)
 						{
-							updateCaller.Invoke(new AppUpdateProgress(updateCaller.AppUpdateProgress), new object[]
-							{
-								progress
-							});
+							updateCaller.Invoke(new AppUpdateProgress(updateCaller.AppUpdateProgress), progress);
 						}
 					}
 				}
@@ -484,91 +450,71 @@ namespace CryptUSB.Distribution
 
 		private static bool RemoveDirectory_RetryAfterSleep(string directoryPath, ILog log)
 		{
-			bool flag = false;
-			int num = 0;
-			int num2;
+			bool removed = false;
+			int attempt = 0;
 			do
 			{
 				try
 				{
 					Directory.Delete(directoryPath, true);
-					flag = true;
+					removed = true;
 				}
 				catch (IOException ex)
 				{
-					log.Log(string.Concat(new string[]
-					{
-						"RemoveFilesBeforeUpdating: Failed to remove directory ",
-						directoryPath,
-						" at ",
-						(num + 1).ToString(),
-						" attempt:"
-					}));
+					log.Log("RemoveFilesBeforeUpdating: Failed to remove directory " + directoryPath + " at " + (attempt + 1).ToString() + " attempt:");
 					log.Log(ex);
-					flag = (ex is DirectoryNotFoundException);
+					removed = (ex is DirectoryNotFoundException);
 				}
-				if (flag)
+				if (removed)
 				{
-					return flag;
+					return removed;
 				}
-				Thread.Sleep(500);
-				num2 = num;
-				num = num2 + 1;
+				Thread.Sleep(directoryRemovingTrySleepMS);
 			}
-			while (num2 < 6);
-			return flag;
+			while (attempt++ < directoryRemovingTriesCount);
+			return removed;
 		}
 
 		private static bool RemoveFile_RetryAfterSleep(string filePath, ILog log)
 		{
-			bool flag = false;
-			int num = 0;
-			int num2;
+			bool removed = false;
+			int attempt = 0;
 			do
 			{
 				try
 				{
 					File.Delete(filePath);
-					flag = true;
+					removed = true;
 				}
 				catch (IOException ex)
 				{
-					log.Log(string.Concat(new string[]
-					{
-						"RemoveFilesBeforeUpdating: Failed to remove file ",
-						filePath,
-						" at ",
-						(num + 1).ToString(),
-						" attempt:"
-					}));
+					log.Log("RemoveFilesBeforeUpdating: Failed to remove file " + filePath + " at " + (attempt + 1).ToString() + " attempt:");
 					log.Log(ex);
-					flag = (ex is FileNotFoundException);
+					removed = (ex is FileNotFoundException);
 				}
-				if (flag)
+				if (removed)
 				{
-					return flag;
+					return removed;
 				}
-				Thread.Sleep(500);
-				num2 = num;
-				num = num2 + 1;
+				Thread.Sleep(fileRemovingTrySleepMS);
 			}
-			while (num2 < 6);
-			return flag;
+			while (attempt++ < fileRemovingTriesCount);
+			return removed;
 		}
 
 		private bool RemoveAppFiles(string driveRootPath, bool legacySetup = false)
 		{
 			string appDirPath = this.GetAppDirPath(driveRootPath);
-			string[] array = this._postInstallerHelper.GetUserPathsToOmitDuringCleanUpdate();
+			string[] omittedPaths = this._postInstallerHelper.GetUserPathsToOmitDuringCleanUpdate();
 			if (legacySetup)
 			{
 				appDirPath = Path.Combine(driveRootPath, ".ElsaTor\\EncryptUSB");
-				array = this._postInstallerHelper.GetUserPathsToOmitDuringCleanUpdateLegacy();
+				omittedPaths = this._postInstallerHelper.GetUserPathsToOmitDuringCleanUpdateLegacy();
 			}
-			bool flag;
+			bool appDirExists;
 			try
 			{
-				flag = Directory.Exists(appDirPath);
+				appDirExists = Directory.Exists(appDirPath);
 			}
 			catch (IOException ex)
 			{
@@ -576,39 +522,30 @@ namespace CryptUSB.Distribution
 				this._log.Log(ex);
 				return false;
 			}
-			if (flag)
+			if (appDirExists)
 			{
-				this._log.Log("AppUpdateManager.RemoveFilesBeforeUpdating: omit paths during delete: {0}", new object[]
-				{
-					string.Join(";", array)
-				});
+				this._log.Log("AppUpdateManager.RemoveFilesBeforeUpdating: omit paths during delete: {0}", string.Join(";", omittedPaths));
 				string[] directories;
 				try
 				{
 					directories = Directory.GetDirectories(appDirPath);
 				}
-				catch (IOException ex2)
+				catch (IOException ex)
 				{
 					this._log.Log("RemoveFilesBeforeUpdating: Failed to get subdirectories for " + appDirPath + ":");
-					this._log.Log(ex2);
+					this._log.Log(ex);
 					return false;
 				}
-				string[] array2 = directories;
-				bool flag2;
-				for (int i = 0; i < array2.Length; i++)
+				foreach (string directory in directories)
 				{
-					string directory = array2[i];
-					flag2 = array.Any(delegate (string p)
+					bool omitted = omittedPaths.Any(delegate (string p)
 					{
 						// Compared with one separator: Mono lists the entries with "/" before their names.
 						return directory.Replace('/', '\\').StartsWith((this._driveRootPath + p).Replace('/', '\\'), StringComparison.InvariantCultureIgnoreCase);
 					});
-					if (flag2)
+					if (omitted)
 					{
-						this._log.Log("AppUpdateManager.RemoveFilesBeforeUpdating: directory {0} is excluded from delete", new object[]
-						{
-							directory
-						});
+						this._log.Log("AppUpdateManager.RemoveFilesBeforeUpdating: directory {0} is excluded from delete", directory);
 					}
 					else if (!AppUpdateManager.RemoveDirectory_RetryAfterSleep(directory, this._log))
 					{
@@ -620,27 +557,22 @@ namespace CryptUSB.Distribution
 				{
 					files = Directory.GetFiles(appDirPath);
 				}
-				catch (IOException ex3)
+				catch (IOException ex)
 				{
 					this._log.Log("RemoveFilesBeforeUpdating: Failed to get files in " + appDirPath + ":");
-					this._log.Log(ex3);
+					this._log.Log(ex);
 					return false;
 				}
-				array2 = files;
-				for (int j = 0; j < array2.Length; j++)
+				foreach (string file in files)
 				{
-					string file = array2[j];
-					flag2 = array.Any(delegate (string p)
+					bool omitted = omittedPaths.Any(delegate (string p)
 					{
 						// Compared with one separator: Mono lists the entries with "/" before their names.
 						return file.Replace('/', '\\').StartsWith((this._driveRootPath + p).Replace('/', '\\'), StringComparison.InvariantCultureIgnoreCase);
 					});
-					if (flag2)
+					if (omitted)
 					{
-						this._log.Log("AppUpdateManager.RemoveFilesBeforeUpdating: file {0} is excluded from delete", new object[]
-						{
-							file
-						});
+						this._log.Log("AppUpdateManager.RemoveFilesBeforeUpdating: file {0} is excluded from delete", file);
 					}
 					else if (!AppUpdateManager.RemoveFile_RetryAfterSleep(file, this._log))
 					{
@@ -648,19 +580,19 @@ namespace CryptUSB.Distribution
 					}
 				}
 			}
-			string path = Path.Combine(driveRootPath, "EncryptUSB.exe");
-			bool flag3;
+			string launcherPath = Path.Combine(driveRootPath, U2C_Launcher_exe_fileName);
+			bool launcherExists;
 			try
 			{
-				flag3 = File.Exists(path);
+				launcherExists = File.Exists(launcherPath);
 			}
-			catch (IOException ex4)
+			catch (IOException ex)
 			{
-				this._log.Log("RemoveFilesBeforeUpdating: Failed to chek if " + path + " exists:");
-				this._log.Log(ex4);
+				this._log.Log("RemoveFilesBeforeUpdating: Failed to chek if " + launcherPath + " exists:");
+				this._log.Log(ex);
 				return false;
 			}
-			return !flag3 || AppUpdateManager.RemoveFile_RetryAfterSleep(path, this._log);
+			return !launcherExists || AppUpdateManager.RemoveFile_RetryAfterSleep(launcherPath, this._log);
 		}
 
 		private bool isLegacySetup(string driveRoot)
@@ -685,49 +617,47 @@ namespace CryptUSB.Distribution
 				return this.RemoveAppFiles(driveRootPath, false);
 			case AppUpdateManager.RemoveBeforeUpdating.EntireBINFolder:
 			{
-				bool flag = true;
+				bool removed = true;
 				if (isLegacySetup(driveRootPath))
 				{
-					flag = RemoveAppFiles(driveRootPath, true);
+					removed = RemoveAppFiles(driveRootPath, true);
 				}
-				flag = (flag && RemoveAppFiles(driveRootPath, false));
-				return flag;
+				return removed && RemoveAppFiles(driveRootPath, false);
 			}
 			case AppUpdateManager.RemoveBeforeUpdating.FormatDrive:
 			{
-				string driveNameFromDriveRootPath = GetDriveNameFromDriveRootPath(driveRootPath);
-				if (string.IsNullOrWhiteSpace(driveNameFromDriveRootPath))
+				string driveName = GetDriveNameFromDriveRootPath(driveRootPath);
+				if (string.IsNullOrWhiteSpace(driveName))
 				{
 					return false;
 				}
-				DriveInfo driveInfo = new DriveInfo(driveNameFromDriveRootPath);
-				bool flag2 = false;
-				string text = (driveRootPath + FolderOnDriveToSetHiddenAfterUpdate + @"\config.txt").Replace(@"\\", @"\");
-				bool flag3 = File.Exists(text);
-				if (flag3)
+				DriveInfo driveInfo = new DriveInfo(driveName);
+				string configFilePath = (driveRootPath + FolderOnDriveToSetHiddenAfterUpdate + @"\config.txt").Replace(@"\\", @"\");
+				bool configBackedUp = File.Exists(configFilePath);
+				if (configBackedUp)
 				{
 					try
 					{
-						File.Copy(text, Path.Combine(InstallerTmpDir, "config.txt"), true);
+						File.Copy(configFilePath, Path.Combine(InstallerTmpDir, "config.txt"), true);
 					}
 					catch (IOException)
 					{
 						this._log.Log("RemoveFilesBeforeUpdating: Failed to backup config.txt");
-						flag3 = false;
+						configBackedUp = false;
 					}
 				}
-				string text2;
-				flag2 = DriveFormatter.FormatRemovableDrive(driveInfo, out text2);
-				if (!flag2)
+				string formatError;
+				bool formatted = DriveFormatter.FormatRemovableDrive(driveInfo, out formatError);
+				if (!formatted)
 				{
-					this._log.Log("RemoveFilesBeforeUpdating: Failed to format drive: " + text2);
+					this._log.Log("RemoveFilesBeforeUpdating: Failed to format drive: " + formatError);
 				}
-				if (flag3)
+				if (configBackedUp)
 				{
 					try
 					{
 						Directory.CreateDirectory((driveRootPath + FolderOnDriveToSetHiddenAfterUpdate).Replace(@"\\", @"\"));
-						File.Copy(Path.Combine(InstallerTmpDir, "config.txt"), text, true);
+						File.Copy(Path.Combine(InstallerTmpDir, "config.txt"), configFilePath, true);
 						File.Delete(Path.Combine(InstallerTmpDir, "config.txt"));
 					}
 					catch (IOException)
@@ -735,7 +665,7 @@ namespace CryptUSB.Distribution
 						this._log.Log("RemoveFilesBeforeUpdating: Failed to restore config.txt");
 					}
 				}
-				return flag2;
+				return formatted;
 			}
 			case AppUpdateManager.RemoveBeforeUpdating.No:
 				return true;
@@ -751,7 +681,7 @@ namespace CryptUSB.Distribution
 
 		private static void SetDirectoriesFilesHidden(string driveRootPath)
 		{
-			string path = Path.Combine(driveRootPath, @"\.ElsaTor");
+			string path = Path.Combine(driveRootPath, FolderOnDriveToSetHiddenAfterUpdate);
 			try
 			{
 				if (Directory.Exists(path))
@@ -792,20 +722,17 @@ namespace CryptUSB.Distribution
 				dstDirInfo.Create();
 			}
 			FileInfo[] files = srcDirInfo.GetFiles();
-			double num = 0.0;
-			int num2 = progressStart;
+			double completedShare = 0.0;
+			int progress = progressStart;
 			foreach (FileInfo fileInfo in files)
 			{
 				string destFileName = Path.Combine(dstDirInfo.FullName, fileInfo.Name);
 				fileInfo.CopyTo(destFileName, true);
-				num += progressStep;
-				num2 = progressStart + (int)(num * (double)(progressEnd - progressStart));
+				completedShare += progressStep;
+				progress = progressStart + (int)(completedShare * (progressEnd - progressStart));
 				if (this._updateCaller != null)
 				{
-					this._updateCaller.Invoke(new AppUpdateProgress(this._updateCaller.AppUpdateProgress), new object[]
-					{
-						num2
-					});
+					this._updateCaller.Invoke(new AppUpdateProgress(this._updateCaller.AppUpdateProgress), progress);
 				}
 			}
 			if (copySubDirs)
@@ -813,46 +740,44 @@ namespace CryptUSB.Distribution
 				foreach (DirectoryInfo directoryInfo in directories)
 				{
 					string path = Path.Combine(dstDirInfo.FullName, directoryInfo.Name);
-					num2 = this.CopyFSTree(directoryInfo, new DirectoryInfo(path), num2, progressEnd, progressStep, copySubDirs);
+					progress = this.CopyFSTree(directoryInfo, new DirectoryInfo(path), progress, progressEnd, progressStep, copySubDirs);
 				}
 			}
-			return num2;
+			return progress;
 		}
 
 		private bool UpdateAppFilesOnUSBDrive(string srcPath, string destDirPath, AppUpdateManager.RemoveBeforeUpdating removeBeforeUpdating, int progressStart, int progressEnd, IAppUpdateCallingForm updateCaller, bool createShortcut = true)
 		{
-			string text = Path.Combine(destDirPath, ".ElsaTor");
-			string text2 = Path.Combine(text, "EncryptUSB");
-			string text3 = Path.Combine(text2, "Windows", "app", "bin");
-			if (!Directory.Exists(text))
+			string hiddenDirPath = Path.Combine(destDirPath, ".ElsaTor");
+			string appDirPath = Path.Combine(hiddenDirPath, "EncryptUSB");
+			string appBinDirPath = Path.Combine(appDirPath, "Windows", "app", "bin");
+			if (!Directory.Exists(hiddenDirPath))
 			{
-				DirectoryInfo directoryInfo = new DirectoryInfo(text);
+				DirectoryInfo directoryInfo = new DirectoryInfo(hiddenDirPath);
 				directoryInfo.Create();
 				directoryInfo.Attributes |= FileAttributes.Hidden;
 			}
-			IOUtils.EnsureDirectoryExists(text2);
-			IOUtils.EnsureDirectoryExists(text3);
+			IOUtils.EnsureDirectoryExists(appDirPath);
+			IOUtils.EnsureDirectoryExists(appBinDirPath);
 			DirectoryInfo srcDirInfo = new DirectoryInfo(Path.Combine(srcPath, "payload"));
-			DirectoryInfo dstDirInfo = new DirectoryInfo(text);
-			double num = (double)srcDirInfo.GetFiles("*", SearchOption.AllDirectories).Length;
-			double progressStep = (num > 0.0) ? (1.0 / num) : 1.0;
+			DirectoryInfo dstDirInfo = new DirectoryInfo(hiddenDirPath);
+			double fileCount = srcDirInfo.GetFiles("*", SearchOption.AllDirectories).Length;
+			double progressStep = (fileCount > 0.0) ? (1.0 / fileCount) : 1.0;
 			this.CopyFSTree(srcDirInfo, dstDirInfo, progressStart, progressEnd, progressStep, true);
-			string text4 = U2C_Launcher_exe_fileName;
-			File.Copy(Path.Combine(srcPath, text4), Path.Combine(destDirPath, text4));
+			File.Copy(Path.Combine(srcPath, U2C_Launcher_exe_fileName), Path.Combine(destDirPath, U2C_Launcher_exe_fileName));
 			try
 			{
-				string[] array = new string[]
+				string[] userFileNames = new string[]
 				{
 					"license.dat",
 					"EncryptUSB_UserSettings.config.xml"
 				};
-				string path = text2;
-				foreach (string text5 in array)
+				foreach (string userFileName in userFileNames)
 				{
-					string text6 = Path.Combine(path, text5);
-					if (File.Exists(text6))
+					string legacyFilePath = Path.Combine(appDirPath, userFileName);
+					if (File.Exists(legacyFilePath))
 					{
-						File.Move(text6, Path.Combine(text3, text5));
+						File.Move(legacyFilePath, Path.Combine(appBinDirPath, userFileName));
 					}
 				}
 			}
@@ -861,18 +786,18 @@ namespace CryptUSB.Distribution
 				this._log.Log(string.Format("Failed restoring files from legacy setup. {0}", ex));
 				return false;
 			}
-			string path2 = Path.Combine(destDirPath, U2C_Launcher_exe_fileName);
-			string name = new DriveInfo(destDirPath).Name;
+			string launcherPath = Path.Combine(destDirPath, U2C_Launcher_exe_fileName);
+			string driveName = new DriveInfo(destDirPath).Name;
 			if (createShortcut)
 			{
-				string path3 = (name + "EncryptUSB.lnk").Replace(@"\\", @"\");
-				if (File.Exists(path3))
+				string linkPath = (driveName + "EncryptUSB.lnk").Replace(@"\\", @"\");
+				if (File.Exists(linkPath))
 				{
-					File.Delete(path3);
+					File.Delete(linkPath);
 				}
-				if (!AppUpdateManager.InitLauncherApp(name, path2))
+				if (!AppUpdateManager.InitLauncherApp(driveName, launcherPath))
 				{
-					AppUpdateManager.CreateLinkToAppExecutable(name, path2);
+					AppUpdateManager.CreateLinkToAppExecutable(driveName, launcherPath);
 				}
 			}
 			return true;
@@ -881,28 +806,27 @@ namespace CryptUSB.Distribution
 		private static bool InitLauncherApp(string linkDirPath, string appExecutablePath)
 		{
 			string directoryName = Path.GetDirectoryName(appExecutablePath);
-			string text = Path.Combine(linkDirPath, "EncryptUSB.exe");
-			if (File.Exists(text))
+			string launcherPath = Path.Combine(linkDirPath, U2C_Launcher_exe_fileName);
+			if (File.Exists(launcherPath))
 			{
 				return true;
 			}
-			string text2 = Path.Combine(directoryName, "BeldaRel.Launcher.oneFile.exe");
-			if (!File.Exists(text2))
+			string oneFileLauncherPath = Path.Combine(directoryName, "BeldaRel.Launcher.oneFile.exe");
+			if (!File.Exists(oneFileLauncherPath))
 			{
 				return false;
 			}
-			File.Copy(text2, text, true);
+			File.Copy(oneFileLauncherPath, launcherPath, true);
 			return true;
 		}
 
 		private static bool RemoveInstallationFile(string installationFilePath)
 		{
-			string path = installationFilePath;
 			try
 			{
-				if (File.Exists(path))
+				if (File.Exists(installationFilePath))
 				{
-					File.Delete(path);
+					File.Delete(installationFilePath);
 				}
 			}
 			catch
@@ -945,11 +869,9 @@ namespace CryptUSB.Distribution
 		{
 			try
 			{
-				Path.GetFileName(appExecutablePath);
 				string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(appExecutablePath);
 				string pathToShortcutFile = (linkDirPath + string.Format("\\{0}.lnk", fileNameWithoutExtension)).Replace(@"\\", @"\");
 				string directoryName = Path.GetDirectoryName(appExecutablePath);
-				Path.Combine(directoryName, "icon.ico");
 				WshShellClass shell = new WshShellClass();
 				IWshShortcut wshShortcut = shell.CreateShortcut(pathToShortcutFile) as IWshShortcut;
 				wshShortcut.Arguments = "";
@@ -968,7 +890,7 @@ namespace CryptUSB.Distribution
 
 		public bool RemoveInstallerTmpFolder()
 		{
-			this.WriteLog("Removing installation files...", new object[0]);
+			this.WriteLog("Removing installation files...");
 			return AppUpdateManager.RemoveDirectory_RetryAfterSleep(_installerTmpDir, this._log);
 		}
 
@@ -976,302 +898,217 @@ namespace CryptUSB.Distribution
 		{
 			lock (this.installationLockObject)
 			{
-				bool result2;
+				bool success;
 				try
 				{
 					if (this._updateCaller != null)
 					{
-						this.TryInvokeUpdateCaller(new AppUpdateStarted(this._updateCaller.AppUpdateStarted), new object[0]);
-						this.TryInvokeUpdateCaller(new AppUpdateStatusMessageUpdate(this._updateCaller.AppUpdateStatusMessage), new object[]
-						{
-							"Initilysing installation..."
-						});
+						this.TryInvokeUpdateCaller(new AppUpdateStarted(this._updateCaller.AppUpdateStarted));
+						this.TryInvokeUpdateCaller(new AppUpdateStatusMessageUpdate(this._updateCaller.AppUpdateStatusMessage), "Initilysing installation...");
 					}
 					if (this._availableVersionInfo == null)
 					{
-						EncryptUSB_VersionInfo encryptUSB_VersionInfo;
-						bool flag = this.CheckAvailableAppVersion(out encryptUSB_VersionInfo);
-						this._availableVersionInfo = encryptUSB_VersionInfo;
+						EncryptUSB_VersionInfo versionInfo;
+						bool newerVersionAvailable = this.CheckAvailableAppVersion(out versionInfo);
+						this._availableVersionInfo = versionInfo;
 						if (this._skipVersionCheckDuringUpdateCall)
 						{
 							if (this._availableVersionInfo == null)
 							{
 								if (this._updateCaller != null)
 								{
-									this.TryInvokeUpdateCaller(new AppUpdateNotCompleted(this._updateCaller.AppUpdateNotCompleted), new object[]
-									{
-										Resource.CouldNotDownloadInstallationDisplayText
-									});
+									this.TryInvokeUpdateCaller(new AppUpdateNotCompleted(this._updateCaller.AppUpdateNotCompleted), Resource.CouldNotDownloadInstallationDisplayText);
 								}
 								else if (this._appTrayNotifier != null)
 								{
 									this._appTrayNotifier.ShowGeneralNotification(Resource.CouldNotDownloadInstallationDisplayText, false, null);
 								}
 								result = AppUpdateManager.AppUpdateResult.CouldNotDownloadAvailableVersionInfo;
-								result2 = false;
-								return result2;
+								return false;
 							}
 						}
-						else if (!flag)
+						else if (!newerVersionAvailable)
 						{
 							if (this._updateCaller != null)
 							{
-								this.TryInvokeUpdateCaller(new AppUpdateNotCompleted(this._updateCaller.AppUpdateNotCompleted), new object[]
-								{
-									Resource.YourVersionIsCurrentDisplayText
-								});
+								this.TryInvokeUpdateCaller(new AppUpdateNotCompleted(this._updateCaller.AppUpdateNotCompleted), Resource.YourVersionIsCurrentDisplayText);
 							}
 							else if (this._appTrayNotifier != null)
 							{
 								this._appTrayNotifier.ShowGeneralNotification(Resource.YourVersionIsCurrentDisplayText, false, null);
 							}
 							result = AppUpdateManager.AppUpdateResult.Ok;
-							result2 = true;
-							return result2;
+							return true;
 						}
 					}
 					if (string.IsNullOrWhiteSpace(this._driveRootPath))
 					{
 						if (this._updateCaller != null)
 						{
-							this.TryInvokeUpdateCaller(new AppUpdateNotCompleted(this._updateCaller.AppUpdateNotCompleted), new object[]
-							{
-								Resource.CouldNotUpdateDisplayTextDueException
-							});
+							this.TryInvokeUpdateCaller(new AppUpdateNotCompleted(this._updateCaller.AppUpdateNotCompleted), Resource.CouldNotUpdateDisplayTextDueException);
 						}
 						else if (this._appTrayNotifier != null)
 						{
 							this._appTrayNotifier.ShowGeneralNotification(Resource.CouldNotUpdateDisplayTextDueException, false, null);
 						}
 						result = AppUpdateManager.AppUpdateResult.InternalError;
-						result2 = false;
+						success = false;
 					}
 					else
 					{
 						if (this._updateCaller != null)
 						{
-							this.TryInvokeUpdateCaller(new AppUpdateProgress(this._updateCaller.AppUpdateProgress), new object[]
-							{
-								5
-							});
-							this.TryInvokeUpdateCaller(new AppUpdateStatusMessageUpdate(this._updateCaller.AppUpdateStatusMessage), new object[]
-							{
-								"Downloading installation files..."
-							});
+							this.TryInvokeUpdateCaller(new AppUpdateProgress(this._updateCaller.AppUpdateProgress), 5);
+							this.TryInvokeUpdateCaller(new AppUpdateStatusMessageUpdate(this._updateCaller.AppUpdateStatusMessage), "Downloading installation files...");
 						}
 						if (this._log != null)
 						{
-							this._log.Log(string.Format("RunAppUpdate: ready to download, getting pathes (folder for installation file: {0}, availableVersion: {1}/{2}/{3}/{4}, installation: {5}", new object[]
-							{
-								_installerTmpDir,
-								this._availableVersionInfo.CurrentVersion,
-								this._availableVersionInfo.InstallationFileName,
-								this._availableVersionInfo.InstallationDotNetInstallExcludedFileName,
-								this._availableVersionInfo.FullInstallationFileName,
-								this._installationType
-							}));
+							this._log.Log(string.Format("RunAppUpdate: ready to download, getting pathes (folder for installation file: {0}, availableVersion: {1}/{2}/{3}/{4}, installation: {5}", _installerTmpDir, this._availableVersionInfo.CurrentVersion, this._availableVersionInfo.InstallationFileName, this._availableVersionInfo.InstallationDotNetInstallExcludedFileName, this._availableVersionInfo.FullInstallationFileName, this._installationType));
 						}
 						string installationFileNameForInstallationType = AppUpdateManager.GetInstallationFileNameForInstallationType(this._availableVersionInfo, this._installationType);
-						string text = Path.Combine(InstallerTmpDir, installationFileNameForInstallationType);
+						string installationFilePath = Path.Combine(InstallerTmpDir, installationFileNameForInstallationType);
 						if (this._log != null)
 						{
 							this._log.Log(string.Format("RunAppUpdate: ready to download, arguments: installationFileFolder: {0}, installationFileName: {1}", _installerTmpDir, installationFileNameForInstallationType));
 						}
-						if (!this.DownloadInstallationVersionFromHTTPToAppFolder(installationFileNameForInstallationType, text, 5, 50))
+						if (!this.DownloadInstallationVersionFromHTTPToAppFolder(installationFileNameForInstallationType, installationFilePath, 5, 50))
 						{
-							this.WriteLog("RunAppUpdate: Failed to download installation version from HTTP to App folder.", new object[0]);
+							this.WriteLog("RunAppUpdate: Failed to download installation version from HTTP to App folder.");
 							if (this._updateCaller != null)
 							{
-								this.TryInvokeUpdateCaller(new AppUpdateNotCompleted(this._updateCaller.AppUpdateNotCompleted), new object[]
-								{
-									Resource.CouldNotDownloadInstallationDisplayText
-								});
+								this.TryInvokeUpdateCaller(new AppUpdateNotCompleted(this._updateCaller.AppUpdateNotCompleted), Resource.CouldNotDownloadInstallationDisplayText);
 							}
 							else if (this._appTrayNotifier != null)
 							{
 								this._appTrayNotifier.ShowGeneralNotification(Resource.CouldNotDownloadInstallationDisplayText, false, null);
 							}
 							result = AppUpdateManager.AppUpdateResult.CouldNotDownloadAppUpdate;
-							result2 = false;
+							success = false;
 						}
 						else
 						{
-							this.WriteLog("RunAppUpdate: Installation version has been downloaded from HTTP to App folder.", new object[0]);
+							this.WriteLog("RunAppUpdate: Installation version has been downloaded from HTTP to App folder.");
 							if (this._updateCaller != null)
 							{
-								this.TryInvokeUpdateCaller(new AppUpdateProgress(this._updateCaller.AppUpdateProgress), new object[]
-								{
-									50
-								});
-								this.TryInvokeUpdateCaller(new AppUpdateStatusMessageUpdate(this._updateCaller.AppUpdateStatusMessage), new object[]
-								{
-									"Cleaning previous installation..."
-								});
+								this.TryInvokeUpdateCaller(new AppUpdateProgress(this._updateCaller.AppUpdateProgress), 50);
+								this.TryInvokeUpdateCaller(new AppUpdateStatusMessageUpdate(this._updateCaller.AppUpdateStatusMessage), "Cleaning previous installation...");
 							}
-							string text2 = Path.Combine(InstallerTmpDir, "Archive");
-							IOUtils.EnsureDirectoryExists(text2);
-							if (AppUpdateManager.Unzip(text, text2, 0, 0, null))
+							string archiveDirPath = Path.Combine(InstallerTmpDir, "Archive");
+							IOUtils.EnsureDirectoryExists(archiveDirPath);
+							if (AppUpdateManager.Unzip(installationFilePath, archiveDirPath, 0, 0, null))
 							{
 								DriveInfo driveInfo = new DriveInfo(this._driveRootPath);
-								long directoryFilesTotalSize = IOUtil.GetDirectoryFilesTotalSize(text2, "*", true);
+								long directoryFilesTotalSize = IOUtil.GetDirectoryFilesTotalSize(archiveDirPath, "*", true);
 								long availableFreeSpace = driveInfo.AvailableFreeSpace;
 								if (availableFreeSpace - directoryFilesTotalSize < 0L)
 								{
-									this.WriteLog("RunAppUpdate: Failed to unzip files to {0}. Not enough available disk space (needed: {1} bytes, available: {2} bytes).", new object[]
-									{
-										this._driveRootPath,
-										directoryFilesTotalSize,
-										availableFreeSpace
-									});
-									string text3 = string.Format(Resource.NotEnoughAvailableDiskSpaceText, driveInfo.Name, directoryFilesTotalSize, availableFreeSpace);
+									this.WriteLog("RunAppUpdate: Failed to unzip files to {0}. Not enough available disk space (needed: {1} bytes, available: {2} bytes).", this._driveRootPath, directoryFilesTotalSize, availableFreeSpace);
+									string notEnoughSpaceMessage = string.Format(Resource.NotEnoughAvailableDiskSpaceText, driveInfo.Name, directoryFilesTotalSize, availableFreeSpace);
 									if (this._updateCaller != null)
 									{
-										this.TryInvokeUpdateCaller(new AppUpdateNotCompleted(this._updateCaller.AppUpdateNotCompleted), new object[]
-										{
-											text3
-										});
+										this.TryInvokeUpdateCaller(new AppUpdateNotCompleted(this._updateCaller.AppUpdateNotCompleted), notEnoughSpaceMessage);
 									}
 									else if (this._appTrayNotifier != null)
 									{
-										this._appTrayNotifier.ShowGeneralNotification(text3, false, null);
+										this._appTrayNotifier.ShowGeneralNotification(notEnoughSpaceMessage, false, null);
 									}
 									result = AppUpdateManager.AppUpdateResult.CouldNotExtractAppUpdate;
-									result2 = false;
-									return result2;
+									return false;
 								}
 							}
 							else
 							{
 								// A broken archive leaves the installed app and the drive as they are.
-								this.WriteLog("RunAppUpdate: Failed to unzip {0}.", new object[]
-								{
-									text
-								});
+								this.WriteLog("RunAppUpdate: Failed to unzip {0}.", installationFilePath);
 								if (this._updateCaller != null)
 								{
-									this.TryInvokeUpdateCaller(new AppUpdateNotCompleted(this._updateCaller.AppUpdateNotCompleted), new object[]
-									{
-										Resource.CouldNotDownloadInstallationDisplayText
-									});
+									this.TryInvokeUpdateCaller(new AppUpdateNotCompleted(this._updateCaller.AppUpdateNotCompleted), Resource.CouldNotDownloadInstallationDisplayText);
 								}
 								else if (this._appTrayNotifier != null)
 								{
 									this._appTrayNotifier.ShowGeneralNotification(Resource.CouldNotDownloadInstallationDisplayText, false, null);
 								}
 								result = AppUpdateManager.AppUpdateResult.CouldNotExtractAppUpdate;
-								result2 = false;
-								return result2;
+								return false;
 							}
-							this.WriteLog("Removing files before updating...", new object[0]);
-							bool flag2 = this.RemoveFilesBeforeUpdating(this._driveRootPath, this._removeBeforeUpdating);
-							this.WriteLog("Files have been removed successfully: {0}", new object[]
-							{
-								flag2
-							});
-							if (!flag2)
+							this.WriteLog("Removing files before updating...");
+							bool filesRemoved = this.RemoveFilesBeforeUpdating(this._driveRootPath, this._removeBeforeUpdating);
+							this.WriteLog("Files have been removed successfully: {0}", filesRemoved);
+							if (!filesRemoved)
 							{
 								if (this._updateCaller != null)
 								{
-									this.TryInvokeUpdateCaller(new AppUpdateNotCompleted(this._updateCaller.AppUpdateNotCompleted), new object[]
-									{
-										(this._removeBeforeUpdating == AppUpdateManager.RemoveBeforeUpdating.FormatDrive) ? Resource.CouldNotFormatDriveDisplayText : Resource.CouldNotCleanDriveFilesDisplayText
-									});
+									this.TryInvokeUpdateCaller(new AppUpdateNotCompleted(this._updateCaller.AppUpdateNotCompleted), (this._removeBeforeUpdating == AppUpdateManager.RemoveBeforeUpdating.FormatDrive) ? Resource.CouldNotFormatDriveDisplayText : Resource.CouldNotCleanDriveFilesDisplayText);
 								}
 								else if (this._appTrayNotifier != null)
 								{
 									this._appTrayNotifier.ShowGeneralNotification((this._removeBeforeUpdating == AppUpdateManager.RemoveBeforeUpdating.FormatDrive) ? Resource.CouldNotFormatDriveDisplayText : Resource.CouldNotCleanDriveFilesDisplayText, false, null);
 								}
 								result = AppUpdateManager.AppUpdateResult.CouldNotCleanAppInstallationFiles;
-								result2 = false;
+								success = false;
 							}
 							else
 							{
 								if (this._updateCaller != null)
 								{
-									this.TryInvokeUpdateCaller(new AppUpdateProgress(this._updateCaller.AppUpdateProgress), new object[]
-									{
-										60
-									});
-									this.TryInvokeUpdateCaller(new AppUpdateStatusMessageUpdate(this._updateCaller.AppUpdateStatusMessage), new object[]
-									{
-										"Extracting installation files..."
-									});
+									this.TryInvokeUpdateCaller(new AppUpdateProgress(this._updateCaller.AppUpdateProgress), 60);
+									this.TryInvokeUpdateCaller(new AppUpdateStatusMessageUpdate(this._updateCaller.AppUpdateStatusMessage), "Extracting installation files...");
 								}
 								AppUpdateManager.GetCryptUSBLocalAppDataDirPath();
 								this._postInstallerHelper.DoPostUninstall(this._driveRootPath);
-								this.WriteLog("Updating app files on USB drive...", new object[0]);
-								string text4 = (this._driveRootPath + this.BIN_TargetApp_Folder).Replace(@"\\", @"\");
-								text4 = this._driveRootPath;
-								IOUtils.EnsureDirectoryExists(text4);
-								bool flag3 = this.UpdateAppFilesOnUSBDrive(text2, text4, this._removeBeforeUpdating, 60, 79, this._updateCaller, true);
-								this.WriteLog("App files have been updated on USB drive successfully: {0}", new object[]
+								this.WriteLog("Updating app files on USB drive...");
+								IOUtils.EnsureDirectoryExists(this._driveRootPath);
+								bool appFilesUpdated = this.UpdateAppFilesOnUSBDrive(archiveDirPath, this._driveRootPath, this._removeBeforeUpdating, 60, 79, this._updateCaller, true);
+								this.WriteLog("App files have been updated on USB drive successfully: {0}", appFilesUpdated);
+								if (appFilesUpdated)
 								{
-									flag3
-								});
-								if (flag3)
-								{
-									string dirPath = (this._driveRootPath + @"\.ElsaTor").Replace(@"\\", @"\");
+									string dirPath = (this._driveRootPath + FolderOnDriveToSetHiddenAfterUpdate).Replace(@"\\", @"\");
 									AppUpdateManager.SetDirectoryHidden(dirPath);
 								}
 								this._postInstallerHelper.DoPostInstall(this._driveRootPath);
 								USBListenerManager.Default.StartUSBListener();
-								if (!flag3)
+								if (!appFilesUpdated)
 								{
 									if (this._updateCaller != null)
 									{
-										this.TryInvokeUpdateCaller(new AppUpdateNotCompleted(this._updateCaller.AppUpdateNotCompleted), new object[]
-										{
-											Resource.CouldNotUpdateDisplayText
-										});
+										this.TryInvokeUpdateCaller(new AppUpdateNotCompleted(this._updateCaller.AppUpdateNotCompleted), Resource.CouldNotUpdateDisplayText);
 									}
 									else if (this._appTrayNotifier != null)
 									{
 										this._appTrayNotifier.ShowGeneralNotification(Resource.CouldNotUpdateDisplayText, false, null);
 									}
 									result = AppUpdateManager.AppUpdateResult.CouldNotExtractAppUpdate;
-									result2 = false;
+									success = false;
 								}
 								else
 								{
 									if (this._updateCaller != null)
 									{
-										this.TryInvokeUpdateCaller(new AppUpdateProgress(this._updateCaller.AppUpdateProgress), new object[]
-										{
-											98
-										});
-										this.TryInvokeUpdateCaller(new AppUpdateStatusMessageUpdate(this._updateCaller.AppUpdateStatusMessage), new object[]
-										{
-											"Completing installation..."
-										});
+										this.TryInvokeUpdateCaller(new AppUpdateProgress(this._updateCaller.AppUpdateProgress), 98);
+										this.TryInvokeUpdateCaller(new AppUpdateStatusMessageUpdate(this._updateCaller.AppUpdateStatusMessage), "Completing installation...");
 									}
-									bool flag4 = true;
+									bool appStarted = true;
 									if (this._actionAfterDriveUpdated != AppUpdateManager.ActionAfterDriveUpdated_.NoAction)
 									{
-										string[] array = (this._actionAfterDriveUpdated == AppUpdateManager.ActionAfterDriveUpdated_.SilentNetAppUpdate) ? CryptUSBFromDriveHelper.GetU2CFromDriveCommandLineArgsForAction(this._silentNetAppUpdateType) : new string[0];
-										this.WriteLog("Starting EncryptUSB from drive and exiting...", new object[0]);
-										flag4 = this.StartTargetAppFromDriveAndExit(this._driveRootPath, array);
-										this.WriteLog("EncryptUSB has been launched and the installer has been exited successfully: {0}", new object[]
-										{
-											flag4
-										});
+										string[] u2cFromDriveCommandLineArgs = (this._actionAfterDriveUpdated == AppUpdateManager.ActionAfterDriveUpdated_.SilentNetAppUpdate) ? CryptUSBFromDriveHelper.GetU2CFromDriveCommandLineArgsForAction(this._silentNetAppUpdateType) : new string[0];
+										this.WriteLog("Starting EncryptUSB from drive and exiting...");
+										appStarted = this.StartTargetAppFromDriveAndExit(this._driveRootPath, u2cFromDriveCommandLineArgs);
+										this.WriteLog("EncryptUSB has been launched and the installer has been exited successfully: {0}", appStarted);
 									}
 									if (this._updateCaller != null)
 									{
-										this.TryInvokeUpdateCaller(new AppUpdateProgress(this._updateCaller.AppUpdateProgress), new object[]
-										{
-											100
-										});
-										this.TryInvokeUpdateCaller(new AppUpdateCompleted(this._updateCaller.AppUpdateCompleted), new object[0]);
+										this.TryInvokeUpdateCaller(new AppUpdateProgress(this._updateCaller.AppUpdateProgress), 100);
+										this.TryInvokeUpdateCaller(new AppUpdateCompleted(this._updateCaller.AppUpdateCompleted));
 									}
-									if (!flag4)
+									if (!appStarted)
 									{
 										result = AppUpdateManager.AppUpdateResult.CouldNotRunLauncherToCompleteUpdate;
-										result2 = false;
+										success = false;
 									}
 									else
 									{
 										result = AppUpdateManager.AppUpdateResult.Ok;
-										result2 = true;
+										success = true;
 									}
 								}
 							}
@@ -1282,10 +1119,7 @@ namespace CryptUSB.Distribution
 				{
 					if (this._updateCaller != null)
 					{
-						this.TryInvokeUpdateCaller(new AppUpdateNotCompleted(this._updateCaller.AppUpdateNotCompleted), new object[]
-						{
-							Resource.CouldNotUpdateDisplayTextDueException
-						});
+						this.TryInvokeUpdateCaller(new AppUpdateNotCompleted(this._updateCaller.AppUpdateNotCompleted), Resource.CouldNotUpdateDisplayTextDueException);
 					}
 					else if (this._appTrayNotifier != null)
 					{
@@ -1293,18 +1127,15 @@ namespace CryptUSB.Distribution
 					}
 					throw ex;
 				}
-				return result2;
+				return success;
 			}
 		}
 
 		private static string GetCryptUSBLocalAppDataDirPath()
 		{
-			string text = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData).TrimEnd(new char[]
-			{
-				'\\'
-			}), ".ElsaTor\\EncryptUSB");
-			IOUtils.EnsureDirectoryExists(text);
-			return text;
+			string dirPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData).TrimEnd('\\'), ".ElsaTor\\EncryptUSB");
+			IOUtils.EnsureDirectoryExists(dirPath);
+			return dirPath;
 		}
 
 		private void WriteLog(string msg, params object[] args)
@@ -1317,7 +1148,6 @@ namespace CryptUSB.Distribution
 
 		public bool StartTargetAppFromDriveAndExit(string driveRootPath, string[] u2cFromDriveCommandLineArgs)
 		{
-			string path = (driveRootPath + this.BIN_TargetApp_Folder + "\\" + U2C_Launcher_exe_fileName).Replace(@"\\", @"\");
 			this._driveRootPath = driveRootPath;
 			if (SecureDriveUtil.IsSecureDrive && u2cFromDriveCommandLineArgs.All(delegate (string a)
 			{
@@ -1342,10 +1172,7 @@ namespace CryptUSB.Distribution
 			{
 				if (this._updateCaller != null)
 				{
-					this._updateCaller.Invoke(new AppUpdateNotCompleted(this._updateCaller.AppUpdateNotCompleted), new object[]
-					{
-						Resource.CouldNotRunDisplayText
-					});
+					this._updateCaller.Invoke(new AppUpdateNotCompleted(this._updateCaller.AppUpdateNotCompleted), Resource.CouldNotRunDisplayText);
 				}
 				else if (this._appTrayNotifier != null)
 				{
@@ -1406,7 +1233,7 @@ namespace CryptUSB.Distribution
 
 		protected static string GetExternalLauncherDstPath()
 		{
-			return Path.Combine(AppUpdateManager.GetExternalLauncherDstFolder(), "EncryptUSB-Installer.exe");
+			return Path.Combine(AppUpdateManager.GetExternalLauncherDstFolder(), ExternalLauncherExeName);
 		}
 
 		public void CallUpdateExternalLauncher(ExternalLauncherCore.Parameters parameters, IAppUpdateCallingForm caller)
@@ -1415,35 +1242,21 @@ namespace CryptUSB.Distribution
 			{
 				this._driveRootPath = parameters.DriveLetter.ToString() + Path.VolumeSeparatorChar.ToString() + Path.DirectorySeparatorChar.ToString();
 				this._updateCaller = caller;
-				this._log.Log("AppUpdateManager.CallUpdateExternalLauncher: begin with drive: {0}", new object[]
-				{
-					this._driveRootPath
-				});
+				this._log.Log("AppUpdateManager.CallUpdateExternalLauncher: begin with drive: {0}", this._driveRootPath);
 				if (this._updateCaller != null)
 				{
-					this._updateCaller.Invoke(new AppUpdateStatusMessageUpdate(this._updateCaller.AppUpdateStatusMessage), new object[]
-					{
-						"Initializing..."
-					});
+					this._updateCaller.Invoke(new AppUpdateStatusMessageUpdate(this._updateCaller.AppUpdateStatusMessage), "Initializing...");
 				}
 				string externalLauncherDstFolder = AppUpdateManager.GetExternalLauncherDstFolder();
 				string externalLauncherDstPath = AppUpdateManager.GetExternalLauncherDstPath();
 				string externalLauncherSrcPath = this.GetExternalLauncherSrcPath(this._driveRootPath);
-				bool flag = AppUpdateManager.XCopy(externalLauncherSrcPath, externalLauncherDstFolder, true);
-				this._log.Log("AppUpdateManager.CallUpdateExternalLauncher: xcopy from {0} to {1} success: {2}", new object[]
-				{
-					externalLauncherSrcPath,
-					externalLauncherDstFolder,
-					flag
-				});
-				if (!flag)
+				bool copied = AppUpdateManager.XCopy(externalLauncherSrcPath, externalLauncherDstFolder, true);
+				this._log.Log("AppUpdateManager.CallUpdateExternalLauncher: xcopy from {0} to {1} success: {2}", externalLauncherSrcPath, externalLauncherDstFolder, copied);
+				if (!copied)
 				{
 					if (this._updateCaller != null)
 					{
-						this._updateCaller.Invoke(new AppUpdateNotCompleted(this._updateCaller.AppUpdateNotCompleted), new object[]
-						{
-							Resource.CouldNotUpdateDisplayText
-						});
+						this._updateCaller.Invoke(new AppUpdateNotCompleted(this._updateCaller.AppUpdateNotCompleted), Resource.CouldNotUpdateDisplayText);
 					}
 					else if (this._appTrayNotifier != null)
 					{
@@ -1452,22 +1265,14 @@ namespace CryptUSB.Distribution
 				}
 				else
 				{
-					string[] array = parameters.ToArgs();
-					bool flag2 = AppUpdateManager.StartExternalAppAndExit(externalLauncherDstPath, array, this._appExitFunctionality);
-					this._log.Log("AppUpdateManager.CallUpdateExternalLauncher: run {0} process with {1} args:  success: {2}", new object[]
-					{
-						externalLauncherDstPath,
-						string.Join(" ", array),
-						flag2
-					});
-					if (!flag2)
+					string[] args = parameters.ToArgs();
+					bool started = AppUpdateManager.StartExternalAppAndExit(externalLauncherDstPath, args, this._appExitFunctionality);
+					this._log.Log("AppUpdateManager.CallUpdateExternalLauncher: run {0} process with {1} args:  success: {2}", externalLauncherDstPath, string.Join(" ", args), started);
+					if (!started)
 					{
 						if (this._updateCaller != null)
 						{
-							this._updateCaller.Invoke(new AppUpdateNotCompleted(this._updateCaller.AppUpdateNotCompleted), new object[]
-							{
-								Resource.CouldNotRunDisplayText
-							});
+							this._updateCaller.Invoke(new AppUpdateNotCompleted(this._updateCaller.AppUpdateNotCompleted), Resource.CouldNotRunDisplayText);
 						}
 						else if (this._appTrayNotifier != null)
 						{
