@@ -30,7 +30,6 @@ namespace BeldaRel.IO
         /// </summary>
         public static bool EnsureDirectoryExists(string dirPath)
         {
-            bool flag;
             try
             {
                 Stack<string> stack = new Stack<string>();
@@ -46,13 +45,12 @@ namespace BeldaRel.IO
                         Directory.CreateDirectory(path);
                     }
                 }
-                flag = true;
+                return true;
             }
             catch (Exception)
             {
-                flag = false;
+                return false;
             }
-            return flag;
         }
 
         public static bool IsAnyParentDirectoryHidden(string path)
@@ -126,15 +124,15 @@ namespace BeldaRel.IO
 
         public static long GetDirectoryFilesTotalSize(string dirPath, string searchPattern = "*", bool recursive = false)
         {
-            long num = 0L;
+            long totalSize = 0L;
             // Adds up the byte lengths of the matching files, including those in subfolders when
             // recursive is true. A folder with no matches gives 0.
             FileInfo[] files = new DirectoryInfo(dirPath).GetFiles(searchPattern, recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly);
             for (int i = 0; i < files.Length; i++)
             {
-                num += files[i].Length;
+                totalSize += files[i].Length;
             }
-            return num;
+            return totalSize;
         }
     }
 }

@@ -62,14 +62,14 @@ namespace BeldaRel.Installer
                 }
             }
 
-            var i = new FormInstaller
+            var installerForm = new FormInstaller
             {
                 PresetDriveLetter = presetDriveLetter ?? '\0',
                 _bRunFromSecureDrive = bRunFromSecureDrive,
                 LaunchingAction = launchingAction
             };
-            i.Init(log);
-            return i;
+            installerForm.Init(log);
+            return installerForm;
         }
 
         public static void OpenHelpPage()
