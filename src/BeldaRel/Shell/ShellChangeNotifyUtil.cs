@@ -10,7 +10,6 @@ namespace BeldaRel.Shell
 {
     using System;
     using System.IO;
-    using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
 
     public class ShellChangeNotifyUtil
@@ -77,7 +76,6 @@ namespace BeldaRel.Shell
                 this._ptr = (s == null) ? IntPtr.Zero : Marshal.StringToHGlobalUni(s);
             }
 
-            [SpecialName]
             public static IntPtr GetIntPtr(ShellChangeNotifyUtil.ManagedStringToUnmanagedHelper helper)
             {
                 return helper._ptr;

@@ -84,14 +84,13 @@ namespace BeldaRel.Core.Installation
         /// </summary>
         public void ResetPostInstallation(string drivePath)
         {
-            var helper = this;
-            var isExistentApp = helper.CheckAppAlreadyExistsInLocalAppData();
+            var isExistentApp = this.CheckAppAlreadyExistsInLocalAppData();
             if (isExistentApp)
             {
-                helper.DoPostUninstall(drivePath);
+                this.DoPostUninstall(drivePath);
             }
 
-            helper.DoPostInstall(drivePath);
+            this.DoPostInstall(drivePath);
         }
 
         /// <summary>
@@ -109,13 +108,11 @@ namespace BeldaRel.Core.Installation
                 var subDirInfo = subFileSysInfo as DirectoryInfo;
                 if (subDirInfo != null)
                 {
-                    var destAppDirPathLambda = targetPath;
-                    CopyAppDistribRecursive(subFileSysInfo.FullName, destAppDirPathLambda);
+                    CopyAppDistribRecursive(subFileSysInfo.FullName, targetPath);
                 }
                 else 
                 {
-                    var destAppDirPathLambda2 = targetPath;
-                    IOUtil.CopyFile(subFileSysInfo.FullName, destAppDirPathLambda2, true, 20, 200);
+                    IOUtil.CopyFile(subFileSysInfo.FullName, targetPath, true, 20, 200);
                 }
             }
         }
@@ -225,10 +222,9 @@ namespace BeldaRel.Core.Installation
         public void RegisterShellExtensions(string appDirPath)
         {
             var srmExePath = this.GetServiceRegistrationManagerToolExePath(appDirPath);
-            var programExe = srmExePath;
             var argumentFormat = "install \"{0}\\BeldaRel.ShellExtensions.dll\" -codebase";
             var arguments = string.Format(argumentFormat, appDirPath);
-            this.RunCommandLineAsAdmin(programExe, arguments);
+            this.RunCommandLineAsAdmin(srmExePath, arguments);
             this.AddSpacesStartCryptUSBShellIconOverlayRegistryKeyName();
         }
 
@@ -253,10 +249,9 @@ namespace BeldaRel.Core.Installation
         {
             this.TrimStartCryptUSBShellIconOverlayRegistryKeyName();
             var srmExePath = this.GetServiceRegistrationManagerToolExePath(appDirPath);
-            var programExe = srmExePath;
             var argumentFormat = "uninstall \"{0}\\BeldaRel.ShellExtensions.dll\"";
             var arguments = string.Format(argumentFormat, appDirPath);
-            this.RunCommandLineAsAdmin(programExe, arguments);
+            this.RunCommandLineAsAdmin(srmExePath, arguments);
         }
 
         /// <summary>
@@ -340,10 +335,10 @@ namespace BeldaRel.Core.Installation
         {
             try
             {
-                var process = Process.GetProcessesByName("explorer");
-                if (process != null) 
+                var processes = Process.GetProcessesByName("explorer");
+                if (processes != null) 
                 {
-                    foreach(var p in process) 
+                    foreach(var p in processes) 
                     {
                         p.Kill();
                     }
@@ -355,10 +350,10 @@ namespace BeldaRel.Core.Installation
             }
             try 
             {
-                var process = Process.GetProcessesByName("explorer");
+                var processes = Process.GetProcessesByName("explorer");
                 // Starts explorer only if none is running again, so one that came back by itself
                 // is not doubled.
-                if (process == null || process.Length == 0)
+                if (processes == null || processes.Length == 0)
                 {
                     PostInstallerHelper.StartExplorer();
                 }
