@@ -96,12 +96,12 @@ namespace BrendanGrant.Helpers.FileAssociation
                                 {
                                     // The bytes are laid out low byte first, so 0x00001A2B becomes
                                     // 2B 1A 00 00.
-                                    uint num = (uint)value;
+                                    uint bits = (uint)value;
                                     byte[] buffer = new byte[4];
-                                    buffer[0] = (byte)(num & 0xff);
-                                    buffer[1] = (byte)((num & 0xff00) >> 8);
-                                    buffer[2] = (byte)((num & 0xff0000) >> 0x10);
-                                    buffer[3] = (byte)((num & 0xff000000L) >> 0x18);
+                                    buffer[0] = (byte)(bits & 0xff);
+                                    buffer[1] = (byte)((bits & 0xff00) >> 8);
+                                    buffer[2] = (byte)((bits & 0xff0000) >> 0x10);
+                                    buffer[3] = (byte)((bits & 0xff000000L) >> 0x18);
                                     registryKey.SetValue(valueName, buffer, RegistryValueKind.Binary);
                                 }
                                 else if (valueKind == RegistryValueKind.String)
